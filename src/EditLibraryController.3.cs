@@ -10,14 +10,12 @@ using Torrimex.Obdatra.LogicalDiskHelpers;
 using Torrimex.Obdatra.EventMediator;
 using Torrimex.Obdatra.EventMediatorPublishableEvents;
 using Torrimex.Toolkit.LanguageTranslation;
-using Torrimex.Toolkit.Utilities;
 using Torrimex.Toolkit.ExceptionManagement;
 using Torrimex.Obdatra.Common;
 using Torrimex.Obdatra.Common.UI;
 using System.Drawing;
 using Torrimex.Obdatra.Data.GlobalData;
 using Torrimex.Obdatra.Applications.Entertainment.MediaMetaReader;
-using CompactFramework;
 using ButtonState = Torrimex.Obdatra.Common.UI.ButtonState;
 
 namespace Torrimex.Obdatra.Applications.Entertainment

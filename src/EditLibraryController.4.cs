@@ -553,11 +553,11 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                     string trackArtistName = trackArtist.ArtistName;
                     string trackGenreName = trackGenre.Genre;
                     string trackURL = @"\" + artistFolder + @"\" + albumFolder + tURL;
-                    int trackLength = track.Length;
+                    string trackLength = track.Length;
                     string trackDomainData = string.Empty;
                     string trackRatings = string.Empty;
                     int trackNumber = track.Number;
-                    int trackDuration = track.Duration;
+                    double trackDuration = track.Duration;
                     bool portableDrive = false;
 
                     AddTrackToMusicLibrary(albumName, artistName, genreName, label, releaseDate, albumFileLocation,

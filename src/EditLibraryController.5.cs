@@ -10,16 +10,9 @@ using Torrimex.Toolkit.LanguageTranslation;
 
 using Torrimex.Obdatra.Data.GlobalData;
 using Torrimex.Obdatra.Common;
-using Torrimex.Obdatra.Common.Constants;
-using Torrimex.Obdatra.Common.Constructors;
 using Torrimex.Obdatra.Common.UI;
-using Torrimex.Obdatra.Common.Test;
 
-using Torrimex.Obdatra.Applications.Library;
-using Torrimex.Obdatra.Applications.Entertainment.GlobalConstants;
-using Torrimex.Obdatra.Applications.Common;
 
-using SetupUtilities;
 
 #endregion
 

@@ -10,40 +10,22 @@ using System.Threading;
 
 using Torrimex.Obdatra.Common.UI;
 using Torrimex.Obdatra.Common;
-using Torrimex.Obdatra.MusicStore;
 using Torrimex.Obdatra.Data;
 using Torrimex.Obdatra.Data.GlobalData;
-using Torrimex.Obdatra.Applications.VideoPlayer;
 using Torrimex.Toolkit.LanguageTranslation;
-using Torrimex.Obdatra.VideoStore.Common;
-using Torrimex.Obdatra.MusicStore.Common;
-using Torrimex.Obdatra.Applications.Entertainment.MediaMetaData;
 using Torrimex.Obdatra.Applications.Entertainment;
-using Torrimex.Obdatra.MusicStore.DataClasses;
-using Torrimex.Obdatra.UserEventLogger;
 
 namespace Torrimex.Obdatra.Applications.Entertainment
 {
     public partial class EditLibraryController
     {
         #region Member Variables
-        private long _requiredSpace;
-        private long _copiedBytes;
-        private string _MusicLibraryLocation;
-        private string _VideoLibraryLocation;
-        private Torrimex.Obdatra.Data.GlobalData.MusicLibrary _dsPortable;
-        private string _PortableDriveMusic;
-        private string _PortableDriveVideo;
         #endregion
 
         #region Dialogs
-        public NavDualTreeDialog dialogCopyFromPortable { get; set; }
-        public NavBusyDialog dialogBusy { get; set; }
         #endregion
 
         #region Properties
-        private MusicLibrary videoLibrary { get; set; }
-        private MusicLibrary musicLibrary { get; set; }
         #endregion
 
         #region Datasets

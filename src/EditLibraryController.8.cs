@@ -9,7 +9,6 @@ using Torrimex.Toolkit.LanguageTranslation;
 using Torrimex.Obdatra.Common;
 using Torrimex.Obdatra.Common.UI;
 using Torrimex.Obdatra.Common.DateTimeProvider;
-using Torrimex.Obdatra.Data.EventMediator.Definitions;
 using Torrimex.Obdatra.Data;
 using Torrimex.Obdatra.Data.GlobalData;
 using Torrimex.Toolkit.NetworkTools;

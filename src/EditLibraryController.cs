@@ -6,18 +6,16 @@ using System.IO;
 using System.Windows.Forms;
 using Torrimex.Obdatra.Applications;
 using Torrimex.Obdatra.Common.UI;
+using ButtonState = Torrimex.Obdatra.Common.UI.ButtonState;
 using Torrimex.Obdatra.DataCaching;
 using Torrimex.Obdatra.EventMediator;
-using Torrimex.Obdatra.EventMediatorInterface;
 using Torrimex.Obdatra.LogicalDiskHelpers;
-using Torrimex.Obdatra.Applications.Common;
 using Torrimex.Obdatra.EventMediatorPublishableEvents;
 using Torrimex.Obdatra.Logging;
 using Torrimex.Obdatra.SetupProperties;
 using Torrimex.Obdatra.Data.GlobalData;
 using Torrimex.Obdatra.Data.LocalData;
 using Torrimex.Toolkit.LanguageTranslation;
-using MediaMetaReader;
 
 namespace Torrimex.Obdatra.Applications.Entertainment
 {

@@ -1,0 +1,37 @@
+// Stands in for the register of the media server nodes seen on the network: the nodes are
+// listed in OBDATRA_NODES (separator ';'), by default this machine alone. A node's shares are
+// the folders /node/Music and /node/Video.
+using System;
+using System.Collections;
+
+namespace Torrimex.Obdatra.ServerStatusTracking
+{
+    /// <summary>
+    /// The media server nodes that are available.
+    /// </summary>
+    public class NodeStatusRegister
+    {
+        private static NodeStatusRegister _instance = new NodeStatusRegister();
+
+        public static NodeStatusRegister Instance
+        {
+            get { return _instance; }
+        }
+
+        /// <summary>
+        /// The node names, read from OBDATRA_NODES on each call.
+        /// </summary>
+        public ArrayList AvailableNodes
+        {
+            get
+            {
+                string nodes = Environment.GetEnvironmentVariable("OBDATRA_NODES");
+                if (string.IsNullOrEmpty(nodes))
+                {
+                    return new ArrayList(new string[] { Environment.MachineName });
+                }
+                return new ArrayList(nodes.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
+            }
+        }
+    }
+}
