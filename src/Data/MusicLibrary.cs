@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.IO;
 
 namespace Torrimex.Obdatra.Data.GlobalData
 {
@@ -56,6 +57,18 @@ namespace Torrimex.Obdatra.Data.GlobalData
         public PlayListTrackDataTable PlayListTrack { get { return this._playListTrack; } }
         public VideoDataTable Video { get { return this._video; } }
         #endregion
+
+        /// <summary>
+        /// Reads the library through a file stream: DataSet.ReadXml(string) takes the name as a
+        /// URI, which loses the server of a \\server\share path.
+        /// </summary>
+        public new XmlReadMode ReadXml(string fileName)
+        {
+            using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+            {
+                return this.ReadXml(stream);
+            }
+        }
 
         private T AddTable<T>(T table) where T : DataTable
         {
