@@ -700,7 +700,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 							_dialogMaintainPlaylist.GridAddRowAt(SelctedRowList[i], myRowData, i + selectedRow); 
 
 							// add track to DB
-							AddTrackToPlaylist(_dialogPlaylistID, myTrackRow.TrackID, selectedRow);	
+							AddTrackToPlaylist(_dialogPlaylistID, myTrackRow.TrackID, i + selectedRow);	
 							break;
 						case Displaying.Artist:
 						case Displaying.Genre:

@@ -539,7 +539,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 				// Add the tracks in the playlist.
                 _dialogMaintainPlaylist.GridDeleteAllRows();
 				string[] trackVal = new string[2];
-				foreach (MusicLibrary.PlayListTrackRow plTrackRow in playListRow.GetPlayListTrackRows())
+				foreach (MusicLibrary.PlayListTrackRow plTrackRow in musicLibrary.PlayListTrack.Select("PlayListID=" + selPlayListID, "Position"))
 				{
 					trackVal[0] = plTrackRow.TrackRow.Name;
                     // This assumes every track has an album-artist row with an artist.
