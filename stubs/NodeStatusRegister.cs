@@ -3,6 +3,7 @@
 // the folders /node/Music and /node/Video.
 using System;
 using System.Collections;
+using Torrimex.Obdatra.LogicalDiskHelpers;
 
 namespace Torrimex.Obdatra.ServerStatusTracking
 {
@@ -25,12 +26,8 @@ namespace Torrimex.Obdatra.ServerStatusTracking
         {
             get
             {
-                string nodes = Environment.GetEnvironmentVariable("OBDATRA_NODES");
-                if (string.IsNullOrEmpty(nodes))
-                {
-                    return new ArrayList(new string[] { Environment.MachineName });
-                }
-                return new ArrayList(nodes.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
+                string[] nodes = RemovableDriveHelper.ReadList("OBDATRA_NODES");
+                return new ArrayList(nodes.Length == 0 ? new string[] { Environment.MachineName } : nodes);
             }
         }
     }

@@ -65,23 +65,12 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 
         public void SetAttribute(ushort wStreamNum, string pszName, WMT_ATTR_DATATYPE Type, byte[] pValue, ushort cbLength)
         {
-            string value;
-            switch (Type)
+            // The controller writes text only: UTF-16, the length counting the two-byte terminator.
+            if (Type != WMT_ATTR_DATATYPE.UNICODE)
             {
-                case WMT_ATTR_DATATYPE.UNICODE:
-                    // The length counts the two-byte terminator.
-                    value = Encoding.Unicode.GetString(pValue, 0, Math.Max(0, cbLength - 2));
-                    break;
-                case WMT_ATTR_DATATYPE.WORD:
-                    value = BitConverter.ToUInt16(pValue, 0).ToString();
-                    break;
-                case WMT_ATTR_DATATYPE.QWORD:
-                    value = BitConverter.ToUInt64(pValue, 0).ToString();
-                    break;
-                default:
-                    value = BitConverter.ToUInt32(pValue, 0).ToString();
-                    break;
+                throw new NotSupportedException(Type.ToString());
             }
+            string value = Encoding.Unicode.GetString(pValue, 0, Math.Max(0, cbLength - 2));
 
             TagLib.Tag tag = this._file.Tag;
             // An ASF (.wma, .wmv) file keeps WM/ attributes under their own names.

@@ -2,24 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
-using Torrimex.Obdatra.DataCaching;
 using Xunit;
 
 namespace Torrimex.Obdatra.Applications.Entertainment.Tests
 {
-    public class DriveTests : ProgramTest, IDisposable
+    public class DriveTests : ProgramTest
     {
-        private static Button Entry(Control window, string name)
-        {
-            return (Button)window.Controls.Find(name, true)[0];
-        }
-
         /// <summary>
         /// Runs the window past one volume poll, so the monitor has seen the drives as they are.
         /// </summary>
         private static void Settle()
         {
-            TransferTests.Wait(1.2);
+            Wait(1.2);
         }
 
         [Fact]
@@ -36,7 +30,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
             this.Controller.SystemBusy += delegate(object sender, SystemBusyEventArgs e) { busy.Add(e.ShowUnavailable); };
             this.Controller.DriveRemoved += delegate(object sender, DriveInsertedEventArgs e) { removed.Add(e); };
 
-            TransferTests.SelectDrive(this.Window, "btnUsePortableDrive", s);
+            SelectDrive(this.Window, "btnUsePortableDrive", s);
             Pump(() => busy.Contains(false));
             string shares = "/" + Environment.MachineName + "/";
             Assert.Equal("One", ReadTag(shares + "portableMusic/Anna/Blue/one.mp3").Title);
@@ -48,13 +42,13 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
             string state = this.Root + "/Torrimex.Obdatra.Data.LocalData.EntertainmentState.xml";
             Assert.Contains("<StateValue>/S/</StateValue>", File.ReadAllText(state));
 
-            TransferTests.SelectDrive(this.Window, "btnUsePortableDrive", r);
+            SelectDrive(this.Window, "btnUsePortableDrive", r);
             Assert.Equal("The media shared from drive /S/ will be replaced by the media on drive /R/. Do you want to change the portable drive?", this.Message.Message);
             this.Answer(false);
             Assert.True(File.Exists(shares + "portableMusic/Anna/Blue/one.mp3"));
 
             busy.Clear();
-            TransferTests.SelectDrive(this.Window, "btnUsePortableDrive", r);
+            SelectDrive(this.Window, "btnUsePortableDrive", r);
             this.Answer(true);
             Pump(() => busy.Contains(false));
             Assert.True(File.Exists(shares + "portableMusic/Carl/Red/three.mp3"));
@@ -87,21 +81,12 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
             Directory.CreateDirectory(s + "Music");
             Pump(() => Entry(this.Window, "btnTransferMedia").Enabled);
             Assert.True(Entry(this.Window, "btnUsePortableDrive").Enabled);
-            Assert.Equal(new object[] { "/S/|/S|Yes|4MB" }, TransferTests.Rows(this.Controller.dialogSelectDrive).ToArray());
+            Assert.Equal(new object[] { "/S/|/S|Yes|4MB" }, Rows(this.Controller.dialogSelectDrive).ToArray());
 
             Directory.Delete(s, true);
             Pump(() => !Entry(this.Window, "btnUsePortableDrive").Enabled);
             Assert.False(Entry(this.Window, "btnTransferMedia").Enabled);
-            Assert.Empty(TransferTests.Rows(this.Controller.dialogSelectDrive));
-        }
-
-        /// <summary>
-        /// The shared drive is kept in the process-wide state; later windows must not inherit it.
-        /// </summary>
-        void IDisposable.Dispose()
-        {
-            DataCache.Instance.AccessDataCache(new UpdateState("SharedDrive", string.Empty));
-            this.Dispose();
+            Assert.Empty(Rows(this.Controller.dialogSelectDrive));
         }
     }
 }

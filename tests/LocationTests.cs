@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Torrimex.Obdatra.Common.UI;
-using Torrimex.Obdatra.DataCaching;
 using Torrimex.Obdatra.EventMediator;
 using Torrimex.Obdatra.EventMediatorPublishableEvents;
 using Torrimex.Obdatra.SetupProperties;
@@ -16,13 +15,6 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
     /// </summary>
     public abstract class LibraryTest : ProgramTest
     {
-        protected LibraryTest()
-        {
-            // The saved views are shared by every window of the process: start from Album.
-            DataCache.Instance.AccessDataCache(new UpdateState("HDMViewModifyBy", "Album"));
-            DataCache.Instance.AccessDataCache(new UpdateState("HDMViewPlaylistBy", "Album"));
-        }
-
         protected void BuildLibrary()
         {
             this.Start();
@@ -46,7 +38,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
         /// </summary>
         protected static string Tree(Control dialog)
         {
-            return string.Join(" ", Find<TreeView>(dialog).Nodes.Cast<TreeNode>().Select(
+            return string.Join(" ", Find<TreeView>(dialog)[0].Nodes.Cast<TreeNode>().Select(
                 b => b.Text + "(" + string.Join(",", b.Nodes.Cast<TreeNode>().Select(l => l.Text)) + ")"));
         }
 
@@ -55,18 +47,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
         /// </summary>
         protected static string Grid(Control dialog, int column)
         {
-            return string.Join(",", Find<ListView>(dialog).Items.Cast<ListViewItem>().Select(i => i.SubItems[column].Text));
-        }
-
-        private static T Find<T>(Control parent) where T : Control
-        {
-            foreach (Control child in parent.Controls)
-            {
-                T found = child as T ?? Find<T>(child);
-                if (found != null)
-                    return found;
-            }
-            return null;
+            return string.Join(",", Find<ListView>(dialog)[0].Items.Cast<ListViewItem>().Select(i => i.SubItems[column].Text));
         }
     }
 

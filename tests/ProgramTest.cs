@@ -1,9 +1,12 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using Torrimex.Obdatra.Common.UI;
+using Torrimex.Obdatra.Data.LocalData;
+using Torrimex.Obdatra.DataCaching;
 using Torrimex.Obdatra.SetupProperties;
 using Xunit;
 
@@ -42,6 +45,9 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
             Environment.SetEnvironmentVariable("OBDATRA_REMOVABLE_DRIVES", string.Empty);
             GlobalProperties.Instance.EntertainmentMusicLibraryLocation = @"\\" + this.Node + @"\Music";
             GlobalProperties.Instance.EntertainmentVideoLibraryLocation = @"\\" + this.Node + @"\Video";
+            // The saved state (views, shared drive) is one data set for the whole process: each
+            // test starts without any.
+            ((EntertainmentState)DataCache.Instance.GetDataSet(typeof(EntertainmentState))).State.Clear();
         }
 
         /// <summary>
@@ -114,6 +120,15 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
         }
 
         /// <summary>
+        /// Runs the window's messages for a while, giving a wrongly started worker its time.
+        /// </summary>
+        protected static void Wait(double seconds)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            Pump(() => DateTime.Now > end);
+        }
+
+        /// <summary>
         /// Answers the last message as the user would.
         /// </summary>
         protected void Answer(bool top)
@@ -128,9 +143,58 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
             return menu.GetButton(key);
         }
 
+        protected static Button Entry(Control window, string entry)
+        {
+            return (Button)window.Controls.Find(entry, true)[0];
+        }
+
         protected static void Press(Control window, string entry)
         {
-            ((Button)window.Controls.Find(entry, true)[0]).PerformClick();
+            Entry(window, entry).PerformClick();
+        }
+
+        /// <summary>
+        /// Picks the drive in the Select Drive dialog reached by the main window's entry.
+        /// </summary>
+        protected static void SelectDrive(MainWindow window, string entry, string root)
+        {
+            Press(window, entry);
+            NavScrollingGridDialog select = window.Controller.dialogSelectDrive;
+            ArrayList rows = Rows(select);
+            for (int i = 0; i < rows.Count; i++)
+            {
+                if (((string)rows[i]).StartsWith(root + "|"))
+                    select.GridSetRowSelected(i + 1, true, true);
+            }
+            Button(select.DialogMenu, "btnSelectDrive").PerformClick();
+        }
+
+        /// <summary>
+        /// Grid rows as "code|cell|cell...".
+        /// </summary>
+        protected static ArrayList Rows(Control dialog)
+        {
+            ArrayList rows = new ArrayList();
+            foreach (ListViewItem item in Find<ListView>(dialog)[0].Items)
+            {
+                string row = item.Name;
+                foreach (ListViewItem.ListViewSubItem cell in item.SubItems)
+                    row += "|" + cell.Text;
+                rows.Add(row);
+            }
+            return rows;
+        }
+
+        protected static List<T> Find<T>(Control parent) where T : Control
+        {
+            List<T> found = new List<T>();
+            foreach (Control child in parent.Controls)
+            {
+                if (child is T)
+                    found.Add((T)child);
+                found.AddRange(Find<T>(child));
+            }
+            return found;
         }
 
         protected static void Edit(Control dialog, string box, string text)

@@ -33,35 +33,10 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
                 title, artist, genre, url, "0:01", "", "", number, 1.0, false, true);
         }
 
-        /// <summary>
-        /// Runs the window's messages for a while, giving a wrongly started worker its time.
-        /// </summary>
-        internal static void Wait(double seconds)
-        {
-            DateTime end = DateTime.Now.AddSeconds(seconds);
-            Pump(() => DateTime.Now > end);
-        }
-
         private static void Pad(string path, int bytes)
         {
             using (FileStream stream = new FileStream(path, FileMode.Append))
                 stream.Write(new byte[bytes], 0, bytes);
-        }
-
-        /// <summary>
-        /// Picks the drive in the Select Drive dialog reached by the main window's entry.
-        /// </summary>
-        internal static void SelectDrive(MainWindow window, string entry, string root)
-        {
-            Press(window, entry);
-            NavScrollingGridDialog select = window.Controller.dialogSelectDrive;
-            ArrayList rows = Rows(select);
-            for (int i = 0; i < rows.Count; i++)
-            {
-                if (((string)rows[i]).StartsWith(root + "|"))
-                    select.GridSetRowSelected(i + 1, true, true);
-            }
-            Button(select.DialogMenu, "btnSelectDrive").PerformClick();
         }
 
         private void OpenTransfer(string root)
@@ -81,22 +56,6 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
         }
 
         /// <summary>
-        /// Grid rows as "code|cell|cell...".
-        /// </summary>
-        internal static ArrayList Rows(Control dialog)
-        {
-            ArrayList rows = new ArrayList();
-            foreach (ListViewItem item in Find<ListView>(dialog)[0].Items)
-            {
-                string row = item.Name;
-                foreach (ListViewItem.ListViewSubItem cell in item.SubItems)
-                    row += "|" + cell.Text;
-                rows.Add(row);
-            }
-            return rows;
-        }
-
-        /// <summary>
         /// The tree shown (0 left, 1 right) as "Branch" and "Branch/Leaf".
         /// </summary>
         private string Tree(int side)
@@ -109,18 +68,6 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
                     shown += branch.Text + "/" + leaf.Text + ";";
             }
             return shown;
-        }
-
-        internal static List<T> Find<T>(Control parent) where T : Control
-        {
-            List<T> found = new List<T>();
-            foreach (Control child in parent.Controls)
-            {
-                if (child is T)
-                    found.Add((T)child);
-                found.AddRange(Find<T>(child));
-            }
-            return found;
         }
 
         /// <summary>

@@ -9,7 +9,6 @@ namespace Torrimex.Obdatra.Common
     [Flags]
     public enum CopyFileOptions
     {
-        None = 0,
         /// <summary>Refuse (IOException) when the destination exists; else it is overwritten.</summary>
         FailIfExists = 1,
         /// <summary>Give the destination the source's file attributes.</summary>
@@ -24,9 +23,7 @@ namespace Torrimex.Obdatra.Common
     /// </summary>
     public enum CopyFileCallbackAction
     {
-        Continue,
-        /// <summary>Stop, delete the part copied and throw an IOException.</summary>
-        Cancel
+        Continue
     }
 
     /// <summary>
@@ -52,7 +49,6 @@ namespace Torrimex.Obdatra.Common
         public static void CopyFile(FileInfo source, FileInfo destination, CopyFileOptions options, CopyFileCallback callback)
         {
             FileMode mode = (options & CopyFileOptions.FailIfExists) != 0 ? FileMode.CreateNew : FileMode.Create;
-            bool cancelled = false;
 
             using (FileStream input = new FileStream(source.FullName, FileMode.Open, FileAccess.Read, FileShare.Read))
             using (FileStream output = new FileStream(destination.FullName, mode, FileAccess.Write))
@@ -67,16 +63,11 @@ namespace Torrimex.Obdatra.Common
                     output.Write(buffer, 0, read);
                     transferred += read;
                     if (callback != null)
-                        cancelled = callback(source, destination, null, total, transferred) != CopyFileCallbackAction.Continue;
+                        callback(source, destination, null, total, transferred);
                 }
-                while (read > 0 && transferred < total && !cancelled);
+                while (read > 0 && transferred < total);
             }
 
-            if (cancelled)
-            {
-                File.Delete(destination.FullName);
-                throw new IOException("The copy of '" + source.FullName + "' was cancelled.");
-            }
             if ((options & CopyFileOptions.ReplaceAttributes) != 0)
                 File.SetAttributes(destination.FullName, File.GetAttributes(source.FullName));
         }
