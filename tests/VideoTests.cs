@@ -16,12 +16,15 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
             NavVideoLibDialog dialog = this.Controller.dialogEditVideoLibrary;
 
             dialog.GridSetRowSelected(0, true, true);
+            Edit(dialog, "_textTitle", "Trip");
+            // The edit rebuilds the grid, so the next ones are made with no row chosen.
             Edit(dialog, "_textTitle", "Holiday");
             Edit(dialog, "_textAuthor", "Ben");
             Assert.Equal("Holiday", ReadTag(this.VideoDir + "/film.wmv").Title);
             Assert.Equal("Ben", ReadTag(this.VideoDir + "/film.wmv").FirstPerformer);
+            Assert.Contains("<Title>Holiday</Title>", File.ReadAllText(this.VideoDir + "/VideoLibrary.xml"));
+            Assert.EndsWith("|Holiday", (string)Rows(dialog)[0]);
 
-            // Each edit rebuilds the grid, so the row is chosen again before deleting.
             dialog.GridSetRowSelected(0, true, true);
             Button(dialog.DialogMenu, "btnDelete").PerformClick();
             this.Answer(true);

@@ -134,9 +134,17 @@ namespace Torrimex.Obdatra.Common.UI
             }
         }
 
+        /// <summary>
+        /// Sets a cell's text; -1 (no row chosen) and rows outside the grid are ignored, as in
+        /// GridSetRowSelected.
+        /// </summary>
         public void GridSetCellText(int row, int column, string text)
         {
-            this._list.Items[row - this._headerRows].SubItems[column].Text = text;
+            int item = row - this._headerRows;
+            if (item >= 0 && item < this._list.Items.Count)
+            {
+                this._list.Items[item].SubItems[column].Text = text;
+            }
         }
 
         /// <summary>
