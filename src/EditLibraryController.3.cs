@@ -583,8 +583,8 @@ namespace Torrimex.Obdatra.Applications.Entertainment
             _dialogChooseImage.DialogMenu.GetButton("MainPanel", "btnGetParent").State = ButtonState.Normal;
 
             // The parent is stored before listing so Back works even if the listing fails part
-            // way.
-            _ChooseImageParentDirectory = dir.Parent;
+            // way. A removable drive's root has none, so Back returns to the list of drives.
+            _ChooseImageParentDirectory = RemovableDriveHelper.Instance.RemovableDrivesAsArray.Any(d => d.TrimEnd(Path.DirectorySeparatorChar) == dir.FullName.TrimEnd(Path.DirectorySeparatorChar)) ? null : dir.Parent;
 
             _dialogChooseImage.GridDeleteAllRows();
 

@@ -111,10 +111,10 @@ namespace Torrimex.Obdatra.Applications.Entertainment
             }
 
             // With a drive present again, the art button is turned back on if an album is selected
-            // in the library tree.
+            // in the library tree: a branch in Album view, a leaf in Artist and Genre view.
             if (_dialogEditMusicLibrary != null)
             {
-                string[] List = _dialogEditMusicLibrary.TreeGetSelectedLeafCodes();
+                string[] List = _DisplayModifyDialogBy == Displaying.Album ? _dialogEditMusicLibrary.TreeGetSelectedBranchCodes() : _dialogEditMusicLibrary.TreeGetSelectedLeafCodes();
                 if (List.Length > 0)
                 {
                     MusicLibrary.AlbumRow selectedAlbum = _MusicLibrary.Album.FindByAlbumID(Convert.ToInt32(List[0]));

@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
+using Torrimex.Obdatra.Common.UI;
 using Xunit;
+using ButtonState = Torrimex.Obdatra.Common.UI.ButtonState;
 
 namespace Torrimex.Obdatra.Applications.Entertainment.Tests
 {
-    public class DriveTests : ProgramTest
+    public class DriveTests : LibraryTest
     {
         /// <summary>
         /// Runs the window past one volume poll, so the monitor has seen the drives as they are.
@@ -73,8 +76,15 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
         [Fact]
         public void DriveInsertedAndRemovedRefreshTheDriveListAndEntries()
         {
-            this.Start();
+            // Albums Blue (id 1: tracks 1, 2) and Red (id 2: track 3), in Album view.
+            MakeMedia(this.MusicDir + "/Anna/Blue/01.mp3", "One", "Anna", "Blue", "Jazz", 1);
+            MakeMedia(this.MusicDir + "/Anna/Blue/02.mp3", "Two", "Anna", "Blue", "Jazz", 2);
+            MakeMedia(this.MusicDir + "/Ben/Red/01.mp3", "Three", "Ben", "Red", "Pop", 1);
+            this.BuildLibrary();
             Assert.False(Entry(this.Window, "btnTransferMedia").Enabled);
+            Press(this.Window, "btnModifyMusic");
+            NavMusicLibDialog music = this.Controller.dialogEditMusicLibrary;
+            MultiButton art = Button(music.DialogMenu, "btnEditArt");
             Settle();
 
             string s = this.AddDrive("S", 5000000);
@@ -82,11 +92,30 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
             Pump(() => Entry(this.Window, "btnTransferMedia").Enabled);
             Assert.True(Entry(this.Window, "btnUsePortableDrive").Enabled);
             Assert.Equal(new object[] { "/S/|/S|Yes|4MB" }, Rows(this.Controller.dialogSelectDrive).ToArray());
+            music.TreeClickNode("1");
+            Assert.Equal(ButtonState.Enabled, art.State);
 
             Directory.Delete(s, true);
             Pump(() => !Entry(this.Window, "btnUsePortableDrive").Enabled);
             Assert.False(Entry(this.Window, "btnTransferMedia").Enabled);
             Assert.Empty(Rows(this.Controller.dialogSelectDrive));
+            Assert.Equal(ButtonState.Disabled, art.State);
+
+            Directory.CreateDirectory(s);
+            Pump(() => Entry(this.Window, "btnUsePortableDrive").Enabled);
+            Assert.Equal(ButtonState.Enabled, art.State);
+
+            // Track Two (id 2, as album Red) chosen: the art stays off after the drive comes back.
+            Directory.Delete(s, true);
+            Pump(() => !Entry(this.Window, "btnUsePortableDrive").Enabled);
+            TreeView tree = Find<TreeView>(music)[0];
+            TreeNode two = tree.Nodes[0].Nodes[1];
+            typeof(TreeView).GetMethod("OnNodeMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(
+                tree, new object[] { new TreeNodeMouseClickEventArgs(two, MouseButtons.Left, 1, two.Bounds.X + 1, two.Bounds.Y + 1) });
+            Assert.Equal("2", music.TreeGetSelectedLeafCodes()[0]);
+            Directory.CreateDirectory(s);
+            Pump(() => Entry(this.Window, "btnUsePortableDrive").Enabled);
+            Assert.Equal(ButtonState.Disabled, art.State);
         }
     }
 }

@@ -149,6 +149,11 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
             images.GridSetRowSelected(0, true, true);
             Button(images.DialogMenu, "btnMoveDown").PerformClick();
             Assert.Equal("cover.jpg", Grid(images, 1));
+            // The drive's root has no parent: Parent Folder lists the drives again.
+            Button(images.DialogMenu, "btnGetParent").PerformClick();
+            Assert.Equal(drive, Grid(images, 1));
+            images.GridSetRowSelected(0, true, true);
+            Button(images.DialogMenu, "btnMoveDown").PerformClick();
             images.GridSetRowSelected(0, true, true);
             Button(images.DialogMenu, "btnSetImage").PerformClick();
             byte[] cover = File.ReadAllBytes(drive + "cover.jpg");
