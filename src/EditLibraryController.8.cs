@@ -679,7 +679,8 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 			else
 			{
 				// When a row is selected, tracks are inserted at that grid index instead of being
-				// added at the end.
+				// added at the end; insertAt is where an album's next track goes.
+				int insertAt = selectedRow;
 				for (int i = 0; i < SelctedRowList.Length; i++)
 				{
 					string[] myRowData = new string[2];
@@ -716,10 +717,10 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 								_dialogPlaylistTrackCount++;
 								
 								// add track at position
-								_dialogMaintainPlaylist.GridAddRowAt(SelctedRowList[i], myRowData, i + selectedRow); 
+								_dialogMaintainPlaylist.GridAddRowAt(aTrack1.TrackID.ToString(), myRowData, insertAt); 
 
 								// add track to DB
-								AddTrackToPlaylist(_dialogPlaylistID, aTrack1.TrackID, selectedRow);
+								AddTrackToPlaylist(_dialogPlaylistID, aTrack1.TrackID, insertAt++);
 
 							}
 							break;
@@ -787,14 +788,19 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 
         /// <summary>
         /// This puts the track back at the position saved by DoPlaylistMoveTrackClick before moving
-        /// began.
+        /// began, one position at a time as the moves took it; with no row chosen or no position
+        /// saved it changes nothing.
         /// </summary>
         private void DoPlaylistUpDownCancel(object sender, EventArgs e)
         {
             int selectedRow = _dialogMaintainPlaylist.GridCurrentSelectedRowIndex();
+            if (selectedRow == -1 || _playlistTrackCancelPosition == -1) return;
             MusicLibrary.PlayListTrackRow myPlaylistTrackRow;
-            myPlaylistTrackRow = (MusicLibrary.PlayListTrackRow)musicLibrary.PlayListTrack.Select("PlaylistID=" + _dialogPlaylistID + " AND Position=" + selectedRow)[0];
-            UpdatePlaylistTrack(myPlaylistTrackRow.PlayListTrackID, _playlistTrackCancelPosition);
+            for (int step = Math.Sign(_playlistTrackCancelPosition - selectedRow); selectedRow != _playlistTrackCancelPosition; selectedRow += step)
+            {
+                myPlaylistTrackRow = (MusicLibrary.PlayListTrackRow)musicLibrary.PlayListTrack.Select("PlaylistID=" + _dialogPlaylistID + " AND Position=" + selectedRow)[0];
+                UpdatePlaylistTrack(myPlaylistTrackRow.PlayListTrackID, selectedRow + step);
+            }
 
             _dialogMaintainPlaylist.GridMoveSelectedRowTo(_playlistTrackCancelPosition);
             WriteMusicToXML(true);

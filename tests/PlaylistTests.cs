@@ -1,8 +1,12 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using Torrimex.Obdatra.Common.UI;
 using Xunit;
+using ButtonState = Torrimex.Obdatra.Common.UI.ButtonState;
 
 namespace Torrimex.Obdatra.Applications.Entertainment.Tests
 {
@@ -27,6 +31,16 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
         {
             this.dialog.TreeClickNode("Blue");
             this.Press("btnAdd");
+        }
+
+        /// <summary>
+        /// Clicks playlist row (0 the first) as the user does.
+        /// </summary>
+        private void ClickRow(int row)
+        {
+            ListView list = Find<ListView>(this.dialog)[0];
+            list.Items[row].Selected = true;
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { EventArgs.Empty });
         }
 
         private void Press(string button)
@@ -78,11 +92,20 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
             this.Enter();
             this.AddBlue();
             MultiButton move = Button(this.dialog.DialogMenu, "btnMove");
+            // With no row chosen, or no move started, Cancel Move changes nothing.
+            this.Press("btnCancel");
+            this.dialog.GridSetRowSelected(2, true, true);
+            this.Press("btnCancel");
+            Assert.Equal("One,Two,Three", Grid(this.dialog, 0));
+            Assert.Equal("1:One,2:Two,3:Three", this.Entries("Playlist1"));
+
             this.dialog.GridSetRowSelected(1, true, true);
             this.Press("btnMovePosition");
             move.SelectChild(1);
             Assert.Equal("Two,One,Three", Grid(this.dialog, 0));
             Assert.Equal("1:Two,2:One,3:Three", this.Entries("Playlist1"));
+            move.SelectChild(1);
+            Assert.Equal("1:Two,2:Three,3:One", this.Entries("Playlist1"));
             this.Press("btnCancel");
             Assert.Equal("One,Two,Three", Grid(this.dialog, 0));
             Assert.Equal("1:One,2:Two,3:Three", this.Entries("Playlist1"));
@@ -143,6 +166,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
         [Fact]
         public void AddWithARowChosenInsertsThereAndSelectKeepsTheOrder()
         {
+            MakeMedia(this.MusicDir + "/Ben/Red/01.mp3", "Four", "Ben", "Red", "Jazz", 1);
             this.Enter();
             // Leaves are track ids; a branch's code is its album name.
             this.dialog.TreeClickNode("1");
@@ -154,13 +178,32 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
             Assert.Equal("Two,Three,One", Grid(this.dialog, 0));
             Assert.Equal("1:Two,2:Three,3:One", this.Entries("Playlist1"));
 
+            // In Genre view the leaves are albums: Jazz's two go in from the chosen row on.
+            Button(this.dialog.DialogMenu, "btnViewBy").SelectChild(2);
+            this.dialog.GridSetRowSelected(2, true, true);
+            this.dialog.TreeClickNode("Jazz");
+            this.Press("btnAdd");
+            Assert.Equal("Two,One,Two,Three,Four,Three,One", Grid(this.dialog, 0));
+            Assert.Equal("1:Two,2:One,3:Two,4:Three,5:Four,6:Three,7:One", this.Entries("Playlist1"));
+            this.dialog.GridSetRowSelected(5, true, true);
+            this.Press("btnRemove");
+            Assert.Equal("1:Two,2:One,3:Two,4:Three,5:Three,6:One", this.Entries("Playlist1"));
+
+            // A second click on the chosen row unchooses it, so Add goes to the end again.
+            this.ClickRow(0);
+            this.ClickRow(0);
+            Assert.Equal(ButtonState.Disabled, Button(this.dialog.DialogMenu, "btnRemove").State);
+            this.dialog.TreeClickNode("2");
+            this.Press("btnAdd");
+            Assert.Equal("Two,One,Two,Three,Three,One,Four", Grid(this.dialog, 0));
+
             this.Press("btnHDMDisplayPlaylistLibrary");
             Press(this.Window, "btnMaintainPlaylists");
             this.Press("comboPlaylistName");
             NavScrollingGridDialog select = this.Controller.dialogSelectPlayList;
             select.GridSetRowSelected(0, true, true);
             Button(select.DialogMenu, "btnSelectPlayList").PerformClick();
-            Assert.Equal("Two,Three,One", Grid(this.dialog, 0));
+            Assert.Equal("Two,One,Two,Three,Three,One,Four", Grid(this.dialog, 0));
         }
 
         [Fact]

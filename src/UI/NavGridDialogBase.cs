@@ -7,8 +7,8 @@ namespace Torrimex.Obdatra.Common.UI
     /// <summary>
     /// The grid part of the dialogs: a caption over a list of rows, each with a code. With a
     /// header row the header is row 0 and the first row is row 1. One row at a time can be
-    /// selected; a click on a row selects it through GridSetRowSelected and raises
-    /// GridRowSelected.
+    /// selected; a click on a row selects it, or unselects it when it was the selected one,
+    /// through GridSetRowSelected and raises GridRowSelected.
     /// </summary>
     public class NavGridDialogBase : NavDialogBase
     {
@@ -50,7 +50,8 @@ namespace Torrimex.Obdatra.Common.UI
         }
 
         /// <summary>
-        /// Raised when a row is selected by a click, or by GridSetRowSelected when asked to.
+        /// Raised when a row is selected or unselected by a click, or by GridSetRowSelected when
+        /// asked to.
         /// </summary>
         public event GridRowClickedEventHandler GridRowSelected;
 
@@ -269,7 +270,7 @@ namespace Torrimex.Obdatra.Common.UI
             {
                 int index = this._list.SelectedIndices[0];
                 this._list.SelectedItems.Clear();
-                this.GridSetRowSelected(index + this._headerRows, true, true);
+                this.GridSetRowSelected(index + this._headerRows, this._list.Items[index] != this._selected, true);
             }
         }
 
