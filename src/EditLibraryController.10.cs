@@ -9,6 +9,7 @@ using Torrimex.Obdatra.LogicalDiskHelpers;
 using Torrimex.Obdatra.ServerStatusTracking;
 using Torrimex.Obdatra.Logging;
 using Torrimex.Toolkit.LanguageTranslation;
+using Torrimex.Toolkit.ExceptionManagement;
 using Torrimex.Obdatra.EventMediator;
 using Torrimex.Obdatra.EventMediatorPublishableEvents;
 using System.Collections;
@@ -337,8 +338,8 @@ namespace Torrimex.Obdatra.Applications.Entertainment
         }
 
         /// <summary>
-        /// Write failures are swallowed, and the change event is still published when raiseEvent is
-        /// true, so listeners may refresh from a file that was not updated.
+        /// A write failure is published and ends the call, so no change event announces a file that
+        /// was not updated; otherwise the event is published when raiseEvent is true.
         /// </summary>
         private void WriteMusicToXML(string musicLibraryLocation, bool raiseEvent)
         {
@@ -346,8 +347,10 @@ namespace Torrimex.Obdatra.Applications.Entertainment
             {
                 musicLibrary.WriteXml(musicLibraryLocation);
             }
-            catch
+            catch (Exception ex)
             {
+                ExceptionManager.Publish(ex);
+                return;
             }
 
             if (raiseEvent)
@@ -363,8 +366,8 @@ namespace Torrimex.Obdatra.Applications.Entertainment
         }
 
         /// <summary>
-        /// Same contract as the music writer: errors are ignored and the event is still raised on
-        /// request.
+        /// Same contract as the music writer: an error is published and no event is raised; else
+        /// the event is raised on request.
         /// </summary>
         private void WriteVideoToXML(string videoLibraryLocation, bool raiseEvent)
         {
@@ -372,8 +375,10 @@ namespace Torrimex.Obdatra.Applications.Entertainment
             {
                 videoLibrary.WriteXml(videoLibraryLocation);
             }
-            catch
+            catch (Exception ex)
             {
+                ExceptionManager.Publish(ex);
+                return;
             }
 
             if (raiseEvent)

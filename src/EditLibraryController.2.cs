@@ -749,8 +749,8 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                     if ((File.GetAttributes(fi.FullName) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly) File.SetAttributes(fi.FullName, FileAttributes.Normal);
                     fi.Delete();
                     // Once a folder holds no more .mp3 or .wma files it is removed with everything
-                    // left in it, art included, and its parent goes too if that leaves it with no
-                    // subfolders. The art is cleared first since its file may be among them.
+                    // left in it, art included, and its parent goes too if that leaves it empty.
+                    // The art is cleared first since its file may be among them.
                     if (di.GetFiles("*.mp3").Length == 0 && di.GetFiles("*.wma").Length == 0)
                     {
                         SetAlbumArt(string.Empty);
@@ -758,7 +758,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                         try
                         {
                             di.Delete(true);
-                            if (parent.GetDirectories().Length == 0) parent.Delete(true);
+                            if (parent.GetDirectories().Length == 0 && parent.GetFiles().Length == 0) parent.Delete();
                         }
                         catch { }
                     }

@@ -717,14 +717,18 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                 SingletonApplicationContext.Invoke(new OnShowBusyPaneDelegate(this.OnShowBusyPane), true, new ShowBusyPaneEventArgs(_dialogBusy.Key, _dialogCopyFromPortable.Key, "LoadFromPortable"));
             }
 
-            if (_PortableDriveRoot == string.Empty)
+            // The button belongs to the UI thread, so its state is set through Invoke too.
+            SingletonApplicationContext.Invoke(new MethodInvoker(delegate
             {
-                _dialogCopyFromPortable.DialogMenu.GetButton("MainPanel", "btnSynchronise").State = ButtonState.Disabled;
-            }
-            else
-            {
-                _dialogCopyFromPortable.DialogMenu.GetButton("MainPanel", "btnSynchronise").State = ButtonState.Normal;
-            }
+                if (_PortableDriveRoot == string.Empty)
+                {
+                    _dialogCopyFromPortable.DialogMenu.GetButton("MainPanel", "btnSynchronise").State = ButtonState.Disabled;
+                }
+                else
+                {
+                    _dialogCopyFromPortable.DialogMenu.GetButton("MainPanel", "btnSynchronise").State = ButtonState.Normal;
+                }
+            }));
 
             MetaDataReader metaDataReader = new MetaDataReader();
             // The reader is cleared first so only rows from this scan are collected.

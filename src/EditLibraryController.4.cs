@@ -258,8 +258,6 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                     // see if there is enough space available on target drive
                     if (diskInfo.Available < _requiredSpace)
                     {
-                        // copy whole albums tracks until filled space, so then set required space to available space so dialog reports 100%
-                        _requiredSpace = diskInfo.Available;
                         // Clearing this flag skips the final refresh below. The Yes handler starts
                         // a separate thread that does its own refresh.
                         continueCopy = false;
@@ -270,6 +268,8 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                                 LT.Get(@"No"), 
                                 new NavMessageResponseDelegate(this.OnPortableAddToLibraryNoDiskSpace)) 
                             });
+                        // copy whole albums tracks until filled space, so then set required space to available space so dialog reports 100%
+                        _requiredSpace = diskInfo.Available;
                     }
                     else
                     {
@@ -315,8 +315,6 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                     // see if there is enough space available on target drive
                     if (diskInfo.Available < _requiredSpace)
                     {
-                        // copy whole albums tracks until filled space, so then set required space to available space so dialog reports 100%
-                        _requiredSpace = diskInfo.Available;
                         continueCopy = false;
 
                         SingletonApplicationContext.Invoke(new OnShowMessageDelegate(OnShowMessage), true, new object[] { 
@@ -326,6 +324,8 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                                 LT.Get(@"No"), 
                                 new NavMessageResponseDelegate(this.OnPortableAddToLibraryNoDiskSpace)) 
                             });
+                        // copy whole albums tracks until filled space, so then set required space to available space so dialog reports 100%
+                        _requiredSpace = diskInfo.Available;
                     }
                     else
                     {
@@ -359,8 +359,6 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                     // see if there is enough space available on target drive
                     if (diskInfo.Available < _requiredSpace)
                     {
-                        // copy whole albums tracks until filled space, so then set required space to available space so dialog reports 100%
-                        _requiredSpace = diskInfo.Available;
                         continueCopy = false;
 
                         SingletonApplicationContext.Invoke(new OnShowMessageDelegate(OnShowMessage), true, new object[] { 
@@ -370,6 +368,8 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                                 LT.Get(@"No"), 
                                 new NavMessageResponseDelegate(this.OnPortableAddToLibraryNoDiskSpace)) 
                             });
+                        // copy whole albums tracks until filled space, so then set required space to available space so dialog reports 100%
+                        _requiredSpace = diskInfo.Available;
                     }
                     else
                     {
@@ -396,7 +396,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                 SingletonApplicationContext.Invoke(new OnPopulatePortableTree(this.PopulateLibraryTree));
 
                 SingletonApplicationContext.Invoke(new OnShowBusyPaneDelegate(OnShowBusyPane), true, new object[] { new ShowBusyPaneEventArgs(dialogCopyFromPortable.Key, dialogBusy.Key, "PortableAddToPortableStart") });
-                SingletonApplicationContext.Invoke(new OnSetDialogPercentageDelegate(OnSetDialogPercentage), true, new object[] { true, string.Empty }); 
+                SingletonApplicationContext.Invoke(new OnSetDialogPercentageDelegate(OnSetDialogPercentage), true, new object[] { false, string.Empty }); 
             }
         }
 
@@ -430,8 +430,8 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                 MusicLibrary.GenreRow trackGenre = track.TrackAlbumGenreRow.GenreRow;
                 MusicLibrary.ArtistRow trackArtist = track.TrackAlbumArtistRow.ArtistRow;
 
-                // Only the three characters after the last dot are kept: "song.mp3" gives "mp3".
-                string fileExtension = track.URL.Substring(track.URL.LastIndexOf(".")+1,3);
+                // Everything after the last dot is kept: "song.mp3" gives "mp3".
+                string fileExtension = track.URL.Substring(track.URL.LastIndexOf(".")+1);
                 string artistFolder = this.FormatFileName(artist.ArtistName);
                 string albumFolder = this.FormatFileName(album.Name);
                 // The art paths start with a backslash and are relative to the library root, so
@@ -470,9 +470,9 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                     // empty and the track is not copied.
                     trackCopyLocation = dir.FullName + tURL;
                 }
-                FileInfo dest = new FileInfo(trackCopyLocation);
+                FileInfo dest = dir != null ? new FileInfo(trackCopyLocation) : null;
                 // A track already at the destination is neither copied again nor registered again.
-                if (!dest.Exists)
+                if (dest != null && !dest.Exists)
                 {
                     try
                     {

@@ -65,6 +65,8 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                     foreach (string albumKey in selectedArray)
                     {
                         MusicLibrary.AlbumRow albumRow = musicLibrary.Album.FindByAlbumID(Convert.ToInt32(albumKey));
+                        // Holds this album's tracks only, so no track is copied twice.
+                        trackKeyList.Clear();
                         foreach (MusicLibrary.TrackRow trackItemRow in albumRow.GetTrackRows())
                         {
                             trackKeyList.Add(trackItemRow.TrackID);
@@ -163,14 +165,14 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 					// still goes ahead and copies.
 					if (_requiredSpace > diskInfo.Available)
 					{
-						// The required space is capped at the available space before the message
-						// is built, so the message receives the capped value.
-						_requiredSpace = diskInfo.Available;
                         // Cleared so the closing refresh and pane swap are skipped; in this branch
                         // the progress pane was never shown.
                         dialogMessage = false;
                         SingletonApplicationContext.Invoke(new OnShowMessageDelegate(OnShowMessage), true, new ShowMessageEventArgs(String.Format(LT.Get("_InsufficientSpaceMsg"), ShowBytes(_requiredSpace), ShowBytes(diskInfo.Available)), 
 							        LT.Get("Warning"), LT.Get("Yes"), LT.Get("No"), new NavMessageResponseDelegate(OnAddToPortableInsufficientDiskSpace)));
+						// The message shows the full requirement; the required space is then capped
+						// at the available space for the progress shown.
+						_requiredSpace = diskInfo.Available;
 					}
 					else
 					{
@@ -209,10 +211,10 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 					}
 					if (_requiredSpace > diskInfo.Available)
 					{
-						_requiredSpace =diskInfo.Available;
                         dialogMessage = false;
                         SingletonApplicationContext.Invoke(new OnShowMessageDelegate(OnShowMessage), true, new ShowMessageEventArgs(String.Format(LT.Get("_InsufficientSpaceMsg"), ShowBytes(_requiredSpace), ShowBytes(diskInfo.Available)),
                                     LT.Get("Warning"), LT.Get("Yes"), LT.Get("No"), new NavMessageResponseDelegate(OnAddToPortableInsufficientDiskSpace)));
+						_requiredSpace =diskInfo.Available;
 					}
 					else
 					{
@@ -223,6 +225,8 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 						foreach (string albumKey in selectedArray)
 						{
 							albumRow = musicLibrary.Album.FindByAlbumID(Convert.ToInt32(albumKey));
+							// Holds this album's tracks only, so no track is copied twice.
+							trackKeyList.Clear();
 							foreach (MusicLibrary.TrackRow trackItemRow in albumRow.GetTrackRows())
 							{
 								trackKeyList.Add(trackItemRow.TrackID);
@@ -257,10 +261,10 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 					}
 					if (_requiredSpace > diskInfo.Available)
 					{
-						_requiredSpace = diskInfo.Available;
                         dialogMessage = false;
                         SingletonApplicationContext.Invoke(new OnShowMessageDelegate(OnShowMessage), true, new ShowMessageEventArgs(String.Format(LT.Get("_InsufficientSpaceMsg"), ShowBytes(_requiredSpace), ShowBytes(diskInfo.Available)), 
                                     LT.Get("Warning"), LT.Get("Yes"), LT.Get("No"), new NavMessageResponseDelegate(OnAddToPortableInsufficientDiskSpace)));
+						_requiredSpace = diskInfo.Available;
 					}
 					else
 					{

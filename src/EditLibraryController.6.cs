@@ -424,7 +424,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
         /// </summary>
         private void _treeLibrary_NodeClicked(object sender, NodeClickedEventArgs e)
         {
-            if (_dialogCopyFromPortable.TreeRightGetSelectedLeafCodes().Length == 0 || _PortableDriveRoot == string.Empty)
+            if (_dialogCopyFromPortable.TreeRightGetSelectedLeafCodes().Length == 0 || _PortableDriveRoot == null || _PortableDriveRoot == string.Empty)
             {
                 // disable as no tree item is selected
                 _dialogCopyFromPortable.DialogMenu.GetButton("MainPanel", "btnAddToPortable").State = ButtonState.Disabled;                

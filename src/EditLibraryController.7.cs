@@ -142,9 +142,10 @@ namespace Torrimex.Obdatra.Applications.Entertainment
             long size = 0;
             foreach (MusicLibrary.ArtistRow musicArtist in musicLibrary.Artist.Rows)
             {
-                // Only the first TrackAlbumArtist row of each artist is walked, so every artist
-                // row is assumed to have at least one.
-                foreach (MusicLibrary.AlbumRow musicAlbum in musicArtist.GetTrackAlbumArtistRows()[0].GetAlbumRows())
+                // Every TrackAlbumArtist row of each artist is walked, since its albums may hang
+                // off a link other than the first.
+                foreach (MusicLibrary.TrackAlbumArtistRow musicArtistLink in musicArtist.GetTrackAlbumArtistRows())
+                foreach (MusicLibrary.AlbumRow musicAlbum in musicArtistLink.GetAlbumRows())
                 {
                     // Albums already flagged as portable are portable content mirrored into the
                     // library, so they are not counted as needing a copy.
@@ -188,8 +189,9 @@ namespace Torrimex.Obdatra.Applications.Entertainment
             long size = 0;
             foreach (MusicLibrary.ArtistRow musicArtist in _dsPortable.Artist.Rows)
             {
-                // Same first-link assumption as above, applied to the portable artists.
-                foreach (MusicLibrary.AlbumRow musicAlbum in musicArtist.GetTrackAlbumArtistRows()[0].GetAlbumRows())
+                // Every link is walked as above, for the portable artists.
+                foreach (MusicLibrary.TrackAlbumArtistRow musicArtistLink in musicArtist.GetTrackAlbumArtistRows())
+                foreach (MusicLibrary.AlbumRow musicAlbum in musicArtistLink.GetAlbumRows())
                 {
                     int albumId = AlbumExistsOnLibrary(musicArtist.ArtistName, musicAlbum.Name);
                     foreach (MusicLibrary.TrackRow musicTrack in musicAlbum.GetTrackRows())
@@ -258,7 +260,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                     DriveInfoSystem portableDriveMusic = DriveInfoHelper.GetInfo(_PortableDriveMusic);
                     // This mirrors the confirmed path. Free space is re-read per file and the loop
                     // stops only at exactly zero.
-                    if (musicFile.Length < portableDriveMusic.Available)
+                    if (musicFile.Exists && musicFile.Length < portableDriveMusic.Available)
                     {
                         CopyFileToPortable(musicTrack.TrackID);
                     }
@@ -286,7 +288,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                     {
                         FileInfo videoFile = new FileInfo(_VideoLibraryLocation + musicVideo.Path);
                         DriveInfoSystem portableDriveVideo = DriveInfoHelper.GetInfo(_PortableDriveVideo);
-                        if (videoFile.Length < portableDriveVideo.Available)
+                        if (videoFile.Exists && videoFile.Length < portableDriveVideo.Available)
                         {
                             CopyVideoToPortable(musicVideo.VideoID);
                         }
@@ -392,9 +394,9 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                         FileInfo musicFile = new FileInfo(_MusicLibraryLocation + musicTrack.URL);
                         // Free space is read again before every file because each copy uses some
                         // of it. A file only starts if it is strictly smaller than what is left. A
-                        // larger file is skipped and the loop goes on to smaller ones.
+                        // larger file, or one missing from disk, is skipped and the loop goes on.
                         portableDriveMusic = DriveInfoHelper.GetInfo(_PortableDriveMusic);
-                        if (musicFile.Length < portableDriveMusic.Available)
+                        if (musicFile.Exists && musicFile.Length < portableDriveMusic.Available)
                         {
                             CopyFileToPortable(musicTrack.TrackID);
                         }
@@ -426,7 +428,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                             // This reuses the music drive variable, but it reads the portable
                             // video folder's drive.
                             portableDriveMusic = DriveInfoHelper.GetInfo(_PortableDriveVideo);
-                            if (videoFile.Length < portableDriveMusic.Available)
+                            if (videoFile.Exists && videoFile.Length < portableDriveMusic.Available)
                             {
                                 CopyVideoToPortable(musicVideo.VideoID);
                             }

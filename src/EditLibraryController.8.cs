@@ -50,11 +50,12 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 				musicLibrary.Album.RemoveAlbumRow( myAlbumRow );
 			if (myAlbumArtistRow.GetAlbumRows().Length == 0)
 				musicLibrary.TrackAlbumArtist.RemoveTrackAlbumArtistRow(myAlbumArtistRow);
-			if (myTrackArtistRow.GetTrackRows().Length == 0)
+			// A link row shared by the album and the track is settled by the album check alone.
+			if (myTrackArtistRow != myAlbumArtistRow && myTrackArtistRow.GetTrackRows().Length == 0)
 				musicLibrary.TrackAlbumArtist.RemoveTrackAlbumArtistRow(myTrackArtistRow);
 			if ( myAlbumGenreRow.GetAlbumRows().Length == 0 )
 				musicLibrary.TrackAlbumGenre.RemoveTrackAlbumGenreRow( myAlbumGenreRow );
-			if ( myTrackGenreRow.GetTrackRows().Length == 0 )
+			if ( myTrackGenreRow != myAlbumGenreRow && myTrackGenreRow.GetTrackRows().Length == 0 )
 				musicLibrary.TrackAlbumGenre.RemoveTrackAlbumGenreRow( myTrackGenreRow );
 			// The album artist and the track artist can be the same row. The ID check keeps that
 			// row from being removed twice; the track artist check below then handles it.
@@ -162,7 +163,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                 // note that we cant use the drive masks to determine which drive has been removed since the CF driver doesnt
                 // report them
 
-                if (driveRoot.Contains(_currentSharedDrive))
+                if (_currentSharedDrive != string.Empty && driveRoot.Contains(_currentSharedDrive))
                     deleteTempFiles = false;
 
 

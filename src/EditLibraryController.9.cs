@@ -11,6 +11,7 @@ using Torrimex.Obdatra.Logging;
 using Torrimex.Obdatra.Data.GlobalData;
 
 using Torrimex.Toolkit.LanguageTranslation;
+using Torrimex.Toolkit.ExceptionManagement;
 using Torrimex.Obdatra.Applications.Entertainment.MediaMetaReader;
 using Torrimex.Obdatra.SetupProperties;
 using Torrimex.Obdatra.Common.DateTimeProvider;
@@ -252,8 +253,8 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 						// Get the album rows.
 						foreach (MusicLibrary.TrackAlbumGenreRow trGenreRow in gRow.GetTrackAlbumGenreRows())
 						{
-                            // There is no break here, so every matching row adds its own genre
-                            // branch and advances i.
+                            // Only the first album-genre row adds the genre branch. The break
+                            // keeps each genre to one branch, as for artists.
                             if (trGenreRow.AlbumGenre == 1)
                             {
                                 // Add the genre name.
@@ -265,6 +266,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                                     _dialogMaintainPlaylist.TreeAddLeafToBranch(i, al.AlbumID.ToString(), al.Name);
                                 }
                                 i++;
+                                break;
                             }
 						}
 					}
@@ -731,18 +733,20 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 					try 
 					{
 						BuildMusicLibrary(dMusic, newLocationMusic, newMusicLibraryFilePath);
+
+						//Update playerInfo.
+						Log.WriteLine(TraceLevel.Info, "publish new music location {0}", newLocationMusic);
+						// The new location is published only once the build above has succeeded.
+						GlobalProperties.Instance.EntertainmentMusicLibraryLocation = newLocationMusic;
+						_MusicLibraryLocation = newLocationMusic;
 					}
-					catch
+					catch (Exception ex)
 					{
-
+						// The location stays as it was, and its library is read again in place
+						// of the part built.
+						ExceptionManager.Publish(ex);
+						musicLibrary = null;
 					}
-
-					//Update playerInfo.
-					Log.WriteLine(TraceLevel.Info, "publish new music location {0}", newLocationMusic);
-					// The new location is published even if the build above threw, because that
-					// exception is swallowed.
-					GlobalProperties.Instance.EntertainmentMusicLibraryLocation = newLocationMusic;
-					_MusicLibraryLocation = newLocationMusic;
 				}
 
 				if (dVideo != null && dVideo.Exists) 
@@ -764,16 +768,17 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 					try 
 					{
 						BuildVideoLibrary(dVideo, newLocationVideo, newVideoLibraryFilePath);
+
+						//Update playerInfo.
+						Log.WriteLine(TraceLevel.Info, "publish new video location {0}", newLocationVideo);
+						GlobalProperties.Instance.EntertainmentVideoLibraryLocation = newLocationVideo;
+						_VideoLibraryLocation = newLocationVideo;
 					}
-					catch
+					catch (Exception ex)
 					{
-
+						ExceptionManager.Publish(ex);
+						videoLibrary = null;
 					}
-
-					//Update playerInfo.
-					Log.WriteLine(TraceLevel.Info, "publish new video location {0}", newLocationVideo);
-					GlobalProperties.Instance.EntertainmentVideoLibraryLocation = newLocationVideo;
-					_VideoLibraryLocation = newLocationVideo;
 				}
 			}
 			//When the new folder is actually set, display the confirmation box to inform the user.

@@ -774,6 +774,8 @@ namespace Torrimex.Obdatra.Applications.Entertainment
             }
             // Initially set delete button to disabled until a row is selected
             this._dialogEditVideoLibrary.DialogMenu.GetButton("MainPanel", "btnDelete").State = ButtonState.Disabled;
+            // Unsubscribed first, so a repopulated grid still runs the handler once a click.
+            this._dialogEditVideoLibrary.GridRowSelected -= new GridRowClickedEventHandler(_dialogEditVideoLibrary_GridRowSelected);
             this._dialogEditVideoLibrary.GridRowSelected += new GridRowClickedEventHandler(_dialogEditVideoLibrary_GridRowSelected);
         }
 

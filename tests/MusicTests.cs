@@ -73,10 +73,18 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
             Assert.Equal("Blue(One,Deux)", Tree(dialog));
 
             dialog.TreeClickNode("1");
+            ChangeCounter changes = CountChanges();
             Edit(dialog, "_textBoxArtist", "Cara");
             Assert.Equal("Cara", ReadTag(this.One).FirstAlbumArtist);
             Assert.Equal("Cara", ReadTag(this.Two).FirstAlbumArtist);
             Assert.Contains("<ArtistName>Cara</ArtistName>", this.Xml);
+            Assert.NotEqual(0, changes.Count);
+
+            // A library file that cannot be written announces no change.
+            BlockFile(this.MusicDir + "/MusicLibrary.xml");
+            changes.Count = 0;
+            Edit(dialog, "_textBoxLabel", "Blue Note");
+            Assert.Equal(0, changes.Count);
         }
 
         [Fact]
@@ -122,9 +130,12 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
             Assert.Equal("Blue(One)", Tree(dialog));
 
             // Anna and Jazz are album and track artist/genre of One: removed once, without error.
+            // Anna's folder keeps the file of its own that it holds.
+            File.WriteAllText(this.MusicDir + "/Anna/notes.txt", "notes");
             dialog.TreeClickNode("1");
             this.Delete(dialog);
             Assert.False(File.Exists(this.One));
+            Assert.True(File.Exists(this.MusicDir + "/Anna/notes.txt"));
             Assert.DoesNotContain(">Anna<", this.Xml);
             Assert.DoesNotContain(">Jazz<", this.Xml);
             Assert.DoesNotContain("<Track>", this.Xml);

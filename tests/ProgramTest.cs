@@ -7,6 +7,8 @@ using System.Windows.Forms;
 using Torrimex.Obdatra.Common.UI;
 using Torrimex.Obdatra.Data.LocalData;
 using Torrimex.Obdatra.DataCaching;
+using Torrimex.Obdatra.EventMediator;
+using Torrimex.Obdatra.EventMediatorPublishableEvents;
 using Torrimex.Obdatra.SetupProperties;
 using Xunit;
 
@@ -95,6 +97,36 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
                 file.Tag.Track = number;
                 file.Save();
             }
+        }
+
+        /// <summary>
+        /// Subscribes a count of the library file changes the controller announces.
+        /// </summary>
+        protected static ChangeCounter CountChanges()
+        {
+            ChangeCounter changes = new ChangeCounter();
+            EventMediatorFacade.Subscribe(changes, true);
+            return changes;
+        }
+
+        public class ChangeCounter
+        {
+            public int Count;
+
+            [EventHandler(typeof(LibraryFileChangedEventArgs))]
+            public void OnLibraryFileChanged(LibraryFileChangedEventArgs e)
+            {
+                this.Count++;
+            }
+        }
+
+        /// <summary>
+        /// Puts a folder where the library file is written, so writing it fails.
+        /// </summary>
+        protected static void BlockFile(string path)
+        {
+            File.Delete(path);
+            Directory.CreateDirectory(path);
         }
 
         protected static TagLib.Tag ReadTag(string path)

@@ -129,6 +129,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
             string q = this.AddDrive("Q", 0);
             MakeMedia(q + "Music/x/one.mp3", "One", "Anna", "Blue", "Jazz", 1);
             MakeMedia(q + "Music/x/two.mp3", "Two", "Anna", "Blue", "Jazz", 2);
+            MakeMedia(q + "Music/y/three.mp3", "Three", "Dora", "Gold", "Pop", 1);
             this.Start();
             List<string> percentages = new List<string>();
             foreach (Label label in Find<Label>(this.Controller.dialogBusy))
@@ -145,6 +146,14 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
             Assert.Contains(@"<URL>\Anna\Blue\Two.mp3</URL>", xml);
             Assert.Contains("100%", percentages);
             Assert.Equal("Blue;Blue/One;Blue/Two;", this.Tree(1));
+
+            // A file where the artist's folder must go: the track is skipped, by Artist too.
+            File.WriteAllText(this.MusicDir + "/Dora", "notes");
+            this.Menu("btnViewBy").SelectChild(1);
+            this.Portable.TreeLeftClickNode("Dora");
+            this.Run("btnAddToLibrary", "PortableAddToPortableStart");
+            Assert.Equal("notes", File.ReadAllText(this.MusicDir + "/Dora"));
+            Assert.Equal("Anna;Anna/Blue;", this.Tree(1));
         }
 
         [Fact]
@@ -172,6 +181,9 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
             MakeMedia(q + "Video/film.wmv", "Film", "Ben", string.Empty, string.Empty, 0);
             this.Start();
             this.AddToLibrary("Three", "Carl", "Red", "Pop", 1);
+            // A library track whose file has gone is skipped.
+            this.AddToLibrary("Gone", "Carl", "Red", "Pop", 2);
+            File.Delete(this.MusicDir + "/Carl/Red/Gone.mp3");
             MakeMedia(this.VideoDir + "/clip.wmv", "Clip", "Dora", string.Empty, string.Empty, 0);
             this.Controller.AddNewVideoToLibrary("Clip", @"\\" + this.Node + @"\Video\clip.wmv");
             this.OpenTransfer(q);
@@ -184,7 +196,29 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
             Assert.True(File.Exists(this.VideoDir + "/film.wmv"));
             Assert.Contains("<Title>Film</Title>", File.ReadAllText(this.VideoDir + "/VideoLibrary.xml"));
             Assert.Equal("Blue;Blue/One;Red;Red/Three;", this.Tree(0));
-            Assert.Equal("Blue;Blue/One;Red;Red/Three;", this.Tree(1));
+            Assert.Equal("Blue;Blue/One;Red;Red/Three;Red/Gone;", this.Tree(1));
+        }
+
+        [Fact]
+        public void SynchroniseWithoutSpaceAsksThenCopiesWhatFitsAndSkipsMissingFiles()
+        {
+            string q = this.AddDrive("Q", 3000000);
+            Directory.CreateDirectory(q + "Music");
+            this.Start();
+            this.AddToLibrary("Three", "Carl", "Red", "Pop", 1);
+            this.AddToLibrary("Four", "Carl", "Red", "Pop", 2);
+            this.AddToLibrary("Gone", "Carl", "Red", "Pop", 3);
+            Pad(this.MusicDir + "/Carl/Red/Three.mp3", 2000000);
+            Pad(this.MusicDir + "/Carl/Red/Four.mp3", 2000000);
+            File.Delete(this.MusicDir + "/Carl/Red/Gone.mp3");
+            this.OpenTransfer(q);
+
+            this.Menu("btnSynchronise").PerformClick();
+            Pump(() => this.Message != null);
+            this.Answer(true);
+            Pump(() => this.Panes.Contains("SynchroniseEnd:PortableDrve"));
+            Assert.True(File.Exists(q + "Music/Carl/Red/Three.mp3"));
+            Assert.False(File.Exists(q + "Music/Carl/Red/Four.mp3"));
         }
 
         [Fact]
@@ -256,7 +290,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
 
             this.Menu("btnAddToPortable").PerformClick();
             Pump(() => this.Message != null);
-            Assert.Equal("There is not enough free space: 2MB is needed and 2MB is free. Copy as much as fits?", this.Message.Message);
+            Assert.Equal("There is not enough free space: 3MB is needed and 2MB is free. Copy as much as fits?", this.Message.Message);
             this.Answer(false);
             Wait(0.5);
             Assert.Empty(Directory.GetFiles(q + "Music", "*.mp3", SearchOption.AllDirectories));
