@@ -158,7 +158,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                         if (portableAlbum == -1 || TrackExistsOnPortable(portableAlbum, trackRow.Name) == -1)
                         {
                             fileInfo = new FileInfo(_MusicLibraryLocation + trackRow.URL);
-							_requiredSpace = _requiredSpace + fileInfo.Length;
+							_requiredSpace = _requiredSpace + (fileInfo.Exists ? fileInfo.Length : 0);
 						}
 					}
 					// The comparison is strict, so a selection exactly equal to the free space
@@ -205,7 +205,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                             if (portableAlbum == -1 || TrackExistsOnPortable(portableAlbum, trackItemRow.Name) == -1)
                             {
                                 fileInfo = new FileInfo(_MusicLibraryLocation + trackItemRow.URL);
-                                _requiredSpace = _requiredSpace + fileInfo.Length;
+                                _requiredSpace = _requiredSpace + (fileInfo.Exists ? fileInfo.Length : 0);
 							}
 						}
 					}
@@ -255,7 +255,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 							if (VideoExistsOnPortable(videoRow.Title) == -1)
 							{
 								fileInfo = new FileInfo(_VideoLibraryLocation + videoRow.Path);
-								_requiredSpace = _requiredSpace + fileInfo.Length;
+								_requiredSpace = _requiredSpace + (fileInfo.Exists ? fileInfo.Length : 0);
 							}
 						}
 					}

@@ -163,6 +163,9 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
             this.Start();
             this.AddToLibrary("Three", "Carl", "Red", "Pop", 1);
             this.AddToLibrary("Four", "Carl", "Green", "Pop", 1);
+            // A library track whose file has gone needs no space and is not copied.
+            this.AddToLibrary("Gone", "Carl", "Red", "Pop", 2);
+            File.Delete(this.MusicDir + "/Carl/Red/Gone.mp3");
             this.OpenTransfer(q);
 
             this.Portable.TreeRightClickNode("Red");
