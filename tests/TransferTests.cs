@@ -39,6 +39,21 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
                 stream.Write(new byte[bytes], 0, bytes);
         }
 
+        /// <summary>
+        /// Starts with library tracks Three and Four (album Red, about 2 MB each) and a drive /Q/
+        /// of 3 MB, too small for both.
+        /// </summary>
+        private string StartWithTwoLargeTracks()
+        {
+            string q = this.AddDrive("Q", 3000000);
+            this.Start();
+            this.AddToLibrary("Three", "Carl", "Red", "Pop", 1);
+            this.AddToLibrary("Four", "Carl", "Red", "Pop", 2);
+            Pad(this.MusicDir + "/Carl/Red/Three.mp3", 2000000);
+            Pad(this.MusicDir + "/Carl/Red/Four.mp3", 2000000);
+            return q;
+        }
+
         private void OpenTransfer(string root)
         {
             SelectDrive(this.Window, "btnTransferMedia", root);
@@ -205,14 +220,9 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
         [Fact]
         public void SynchroniseWithoutSpaceAsksThenCopiesWhatFitsAndSkipsMissingFiles()
         {
-            string q = this.AddDrive("Q", 3000000);
+            string q = this.StartWithTwoLargeTracks();
             Directory.CreateDirectory(q + "Music");
-            this.Start();
-            this.AddToLibrary("Three", "Carl", "Red", "Pop", 1);
-            this.AddToLibrary("Four", "Carl", "Red", "Pop", 2);
             this.AddToLibrary("Gone", "Carl", "Red", "Pop", 3);
-            Pad(this.MusicDir + "/Carl/Red/Three.mp3", 2000000);
-            Pad(this.MusicDir + "/Carl/Red/Four.mp3", 2000000);
             File.Delete(this.MusicDir + "/Carl/Red/Gone.mp3");
             this.OpenTransfer(q);
 
@@ -282,12 +292,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment.Tests
         [Fact]
         public void AddToPortableWithoutSpaceAsksAndCopiesOnlyWhenConfirmed()
         {
-            string q = this.AddDrive("Q", 3000000);
-            this.Start();
-            this.AddToLibrary("Three", "Carl", "Red", "Pop", 1);
-            this.AddToLibrary("Four", "Carl", "Red", "Pop", 2);
-            Pad(this.MusicDir + "/Carl/Red/Three.mp3", 2000000);
-            Pad(this.MusicDir + "/Carl/Red/Four.mp3", 2000000);
+            string q = this.StartWithTwoLargeTracks();
             this.OpenTransfer(q);
             this.Portable.TreeRightClickNode("Red");
 
