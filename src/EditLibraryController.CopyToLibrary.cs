@@ -436,9 +436,9 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                 string albumFolder = this.FormatFileName(album.Name);
                 // The art paths start with a backslash and are relative to the library root, so
                 // they can be appended to it and also stored as they are.
-                string amURL = @"\" + artistFolder + @"\" + albumFolder + @"\AlbumArtLarge.jpg";
-                string asURL = @"\" + artistFolder + @"\" + albumFolder + @"\AlbumArtSmall.jpg";
-                string tURL = @"\" + this.FormatFileName(track.Name) + "." + fileExtension;
+                string albumArtLargeURL = @"\" + artistFolder + @"\" + albumFolder + @"\AlbumArtLarge.jpg";
+                string albumArtSmallURL = @"\" + artistFolder + @"\" + albumFolder + @"\AlbumArtSmall.jpg";
+                string trackFileURL = @"\" + this.FormatFileName(track.Name) + "." + fileExtension;
 
                 DirectoryInfo dir = null;
                 string trackCopyLocation = String.Empty;
@@ -468,7 +468,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                 {
                     // The copy location is set only when the folders exist. Otherwise it stays
                     // empty and the track is not copied.
-                    trackCopyLocation = dir.FullName + tURL;
+                    trackCopyLocation = dir.FullName + trackFileURL;
                 }
                 FileInfo dest = dir != null ? new FileInfo(trackCopyLocation) : null;
                 // A track already at the destination is neither copied again nor registered again.
@@ -495,7 +495,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                 }
 
                 // copy album thumb
-                dest = new FileInfo(_MusicLibraryLocation + asURL);
+                dest = new FileInfo(_MusicLibraryLocation + albumArtSmallURL);
                 if (!dest.Exists)
                 {
                     try
@@ -506,7 +506,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                             DriveInfoSystem diskInfo = DriveInfoHelper.GetInfo(_MusicLibraryLocation);
                             if (fi.Length < diskInfo.Available)
                             {
-                                fi.CopyTo(_MusicLibraryLocation + asURL, true);
+                                fi.CopyTo(_MusicLibraryLocation + albumArtSmallURL, true);
                             }
                         }
                     }
@@ -516,7 +516,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                 }
 
                 // copy album large cover
-                dest = new FileInfo(_MusicLibraryLocation + amURL);
+                dest = new FileInfo(_MusicLibraryLocation + albumArtLargeURL);
                 if (!dest.Exists)
                 {
                     try
@@ -527,7 +527,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                             DriveInfoSystem diskInfo = DriveInfoHelper.GetInfo(_MusicLibraryLocation);
                             if (fi.Length < diskInfo.Available)
                             {
-                                fi.CopyTo(_MusicLibraryLocation + amURL, true);
+                                fi.CopyTo(_MusicLibraryLocation + albumArtLargeURL, true);
                             }
                         }
                     }
@@ -547,12 +547,12 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                     string releaseDate = album.ReleaseDate;
                     string albumFileLocation = _MusicLibraryLocation;
                     string displayByAlbum = album.PlaylistDisplayByAlbum;
-                    string imageURLSmall = asURL;
-                    string imageURLLarge = amURL;
+                    string imageURLSmall = albumArtSmallURL;
+                    string imageURLLarge = albumArtLargeURL;
                     string trackName = track.Name;
                     string trackArtistName = trackArtist.ArtistName;
                     string trackGenreName = trackGenre.Genre;
-                    string trackURL = @"\" + artistFolder + @"\" + albumFolder + tURL;
+                    string trackURL = @"\" + artistFolder + @"\" + albumFolder + trackFileURL;
                     string trackLength = track.Length;
                     string trackDomainData = string.Empty;
                     string trackRatings = string.Empty;

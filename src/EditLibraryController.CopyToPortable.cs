@@ -132,7 +132,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 		private void SetAddToPortableThread(Object state)
 		{
             ThreadMonitor.LogThreadID(Thread.CurrentThread);
-            bool dialogMessage = true;
+            bool continueCopy = true;
             // These are fields, so they are reset on every run; otherwise totals from an earlier
             // add would be added to this one.
             _requiredSpace = 0;
@@ -167,7 +167,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 					{
                         // Cleared so the closing refresh and pane swap are skipped; in this branch
                         // the progress pane was never shown.
-                        dialogMessage = false;
+                        continueCopy = false;
                         SingletonApplicationContext.Invoke(new OnShowMessageDelegate(OnShowMessage), true, new ShowMessageEventArgs(String.Format(LT.Get("_InsufficientSpaceMsg"), ShowBytes(_requiredSpace), ShowBytes(diskInfo.Available)), 
 							        LT.Get("Warning"), LT.Get("Yes"), LT.Get("No"), new NavMessageResponseDelegate(OnAddToPortableInsufficientDiskSpace)));
 						// The message shows the full requirement; the required space is then capped
@@ -211,7 +211,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 					}
 					if (_requiredSpace > diskInfo.Available)
 					{
-                        dialogMessage = false;
+                        continueCopy = false;
                         SingletonApplicationContext.Invoke(new OnShowMessageDelegate(OnShowMessage), true, new ShowMessageEventArgs(String.Format(LT.Get("_InsufficientSpaceMsg"), ShowBytes(_requiredSpace), ShowBytes(diskInfo.Available)),
                                     LT.Get("Warning"), LT.Get("Yes"), LT.Get("No"), new NavMessageResponseDelegate(OnAddToPortableInsufficientDiskSpace)));
 						_requiredSpace =diskInfo.Available;
@@ -261,7 +261,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 					}
 					if (_requiredSpace > diskInfo.Available)
 					{
-                        dialogMessage = false;
+                        continueCopy = false;
                         SingletonApplicationContext.Invoke(new OnShowMessageDelegate(OnShowMessage), true, new ShowMessageEventArgs(String.Format(LT.Get("_InsufficientSpaceMsg"), ShowBytes(_requiredSpace), ShowBytes(diskInfo.Available)), 
                                     LT.Get("Warning"), LT.Get("Yes"), LT.Get("No"), new NavMessageResponseDelegate(OnAddToPortableInsufficientDiskSpace)));
 						_requiredSpace = diskInfo.Available;
@@ -283,7 +283,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 			}
             // Tidy-up runs only when the copy path was taken, so that it matches the progress pane
             // shown before copying.
-            if (dialogMessage)
+            if (continueCopy)
             {
                 // Refresh portable tree branches
                 // Hide progress window

@@ -115,10 +115,10 @@ namespace Torrimex.Obdatra.Applications.Entertainment
             // in the library tree: a branch in Album view, a leaf in Artist and Genre view.
             if (_dialogEditMusicLibrary != null)
             {
-                string[] List = _DisplayModifyDialogBy == Displaying.Album ? _dialogEditMusicLibrary.TreeGetSelectedBranchCodes() : _dialogEditMusicLibrary.TreeGetSelectedLeafCodes();
-                if (List.Length > 0)
+                string[] selectedCodes = DisplayModifyDialogBy == Displaying.Album ? _dialogEditMusicLibrary.TreeGetSelectedBranchCodes() : _dialogEditMusicLibrary.TreeGetSelectedLeafCodes();
+                if (selectedCodes.Length > 0)
                 {
-                    MusicLibrary.AlbumRow selectedAlbum = _MusicLibrary.Album.FindByAlbumID(Convert.ToInt32(List[0]));
+                    MusicLibrary.AlbumRow selectedAlbum = _MusicLibrary.Album.FindByAlbumID(Convert.ToInt32(selectedCodes[0]));
                     if (selectedAlbum != null)
                     {
                         _dialogEditMusicLibrary.DialogMenu.GetButton("MainPanel", "btnEditArt").State = ButtonState.Enabled;
@@ -211,11 +211,11 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                 _currentSharedDrive = string.Empty;
                 string computerName = System.Environment.MachineName;
 
-                string shareName1 = "portableMusic";
-                string shareName2 = "portableVideo";
+                string musicShareName = "portableMusic";
+                string videoShareName = "portableVideo";
 
-                NetworkShare.NetShareDel(computerName, shareName1, 0);
-                NetworkShare.NetShareDel(computerName, shareName2, 0);
+                NetworkShare.NetShareDel(computerName, musicShareName, 0);
+                NetworkShare.NetShareDel(computerName, videoShareName, 0);
 
             }
 
@@ -267,8 +267,8 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 
 			string computerName = System.Environment.MachineName;
 
-			string shareName1 = "portableMusic";
-			string shareName2 = "portableVideo";
+			string musicShareName = "portableMusic";
+			string videoShareName = "portableVideo";
 
 			foreach ( DataRow aRow in myDataReader.dsAttributes.Tables[0].Rows ) 
 			{
@@ -281,12 +281,12 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                     // Drive paths are rewritten to the network share so other devices can reach
                     // the files. For example, with the drive E:\ on a machine named PC,
                     // "E:\Music\a.mp3" becomes "\\PC\portableMusic\a.mp3".
-                    myImagePathL = myImagePathL.Replace(_currentSharedDrive + "Music", @"\\" + computerName + @"\" + shareName1);
+                    myImagePathL = myImagePathL.Replace(_currentSharedDrive + "Music", @"\\" + computerName + @"\" + musicShareName);
 
 					string myImagePathS = aRow["ImageFilePathSmall"].ToString( );
-                    myImagePathS = myImagePathS.Replace(_currentSharedDrive + "Music", @"\\" + computerName + @"\" + shareName1);
+                    myImagePathS = myImagePathS.Replace(_currentSharedDrive + "Music", @"\\" + computerName + @"\" + musicShareName);
 
-                    myFilePath = myFilePath.Replace(_currentSharedDrive + "Music", @"\\" + computerName + @"\" + shareName1);
+                    myFilePath = myFilePath.Replace(_currentSharedDrive + "Music", @"\\" + computerName + @"\" + musicShareName);
 
 					AddTrackToMusicLibrary( 
 						aRow["Album"].ToString(), 
@@ -313,7 +313,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 
                     // Any row that is not a music file is treated as video and mapped to the
                     // portableVideo share.
-                    myFilePath = myFilePath.Replace(_currentSharedDrive + "Video", @"\\" + computerName + @"\" + shareName2);
+                    myFilePath = myFilePath.Replace(_currentSharedDrive + "Video", @"\\" + computerName + @"\" + videoShareName);
 
 					AddVideoToLibrary( 
 						aRow["Title"].ToString(), 
@@ -654,19 +654,19 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 							MusicLibrary.AlbumRow anAlbum = musicLibrary.Album.FindByAlbumID(
 								Convert.ToInt32(SelctedRowList[i]));
 
-							foreach (MusicLibrary.TrackRow aTrack1 in anAlbum.GetTrackRows())
+							foreach (MusicLibrary.TrackRow albumTrack in anAlbum.GetTrackRows())
 							{
-								CellList[0] = aTrack1.Name;
-								CellList[1] = aTrack1.TrackAlbumArtistRow.ArtistRow.ArtistName;
+								CellList[0] = albumTrack.Name;
+								CellList[1] = albumTrack.TrackAlbumArtistRow.ArtistRow.ArtistName;
 								
 								// add track to gui
-								_dialogMaintainPlaylist.GridAddRow(aTrack1.TrackID.ToString(), CellList);
+								_dialogMaintainPlaylist.GridAddRow(albumTrack.TrackID.ToString(), CellList);
 
 								// track how many tracks are on the playlist
 								_dialogPlaylistTrackCount++;
 
 								// add track to DB
-								AddTrackToPlaylist(_dialogPlaylistID, aTrack1.TrackID, _dialogPlaylistTrackCount);
+								AddTrackToPlaylist(_dialogPlaylistID, albumTrack.TrackID, _dialogPlaylistTrackCount);
 							}
 							break;
 
@@ -709,19 +709,19 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 							MusicLibrary.AlbumRow myAlbumRow = musicLibrary.Album.FindByAlbumID(
 								Convert.ToInt32(SelctedRowList[i]));
 
-							foreach (MusicLibrary.TrackRow aTrack1 in myAlbumRow.GetTrackRows())
+							foreach (MusicLibrary.TrackRow albumTrack in myAlbumRow.GetTrackRows())
 							{
-								myRowData[0] = aTrack1.Name;
-								myRowData[1] = aTrack1.TrackAlbumArtistRow.ArtistRow.ArtistName;
+								myRowData[0] = albumTrack.Name;
+								myRowData[1] = albumTrack.TrackAlbumArtistRow.ArtistRow.ArtistName;
 
 								// track how many tracks are on the playlist
 								_dialogPlaylistTrackCount++;
 								
 								// add track at position
-								_dialogMaintainPlaylist.GridAddRowAt(aTrack1.TrackID.ToString(), myRowData, insertAt); 
+								_dialogMaintainPlaylist.GridAddRowAt(albumTrack.TrackID.ToString(), myRowData, insertAt); 
 
 								// add track to DB
-								AddTrackToPlaylist(_dialogPlaylistID, aTrack1.TrackID, insertAt++);
+								AddTrackToPlaylist(_dialogPlaylistID, albumTrack.TrackID, insertAt++);
 
 							}
 							break;
@@ -829,10 +829,10 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 
 			// DomainData is expected in the form "DOWN|..." or "UP|...". With fewer than two
 			// parts, or any other word, updown stays 0 and the track keeps its position.
-			string[] getRowData = e.EventTemplate.DomainData.Split('|');
-            if (getRowData != null && getRowData.Length > 1)
+			string[] domainDataParts = e.EventTemplate.DomainData.Split('|');
+            if (domainDataParts != null && domainDataParts.Length > 1)
             {
-                switch (getRowData[0])
+                switch (domainDataParts[0])
                 {
                     case "DOWN":
                         updown = 1;

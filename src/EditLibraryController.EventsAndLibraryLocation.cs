@@ -169,16 +169,16 @@ namespace Torrimex.Obdatra.Applications.Entertainment
         #region Event Handlers
         private void _dialogSetMediaLocation_TextBoxContentChanged(object sender, NavTextboxContentChangedArgs e)
         {
-            string newUNC = _dialogSetMediaLocation.TextBoxContent;
+            string nodeName = _dialogSetMediaLocation.TextBoxContent;
             // The text box holds a bare node name; the backslashes are added below, so "NODE1" is
             // probed as \\NODE1\Music and \\NODE1\Video.
-            if (newUNC != string.Empty)
+            if (nodeName != string.Empty)
             {
                 bool exists = false;
                 try
                 {
-                    string testUNC = string.Format("\\\\{0}\\Music", newUNC);
-                    string testUNCVid = string.Format("\\\\{0}\\Video", newUNC);
+                    string testUNC = string.Format("\\\\{0}\\Music", nodeName);
+                    string testUNCVid = string.Format("\\\\{0}\\Video", nodeName);
                     // A share counts as valid when either a Music or a Video folder exists on the
                     // node; one of the two is enough. Any exception from the lookup, such as an
                     // unreachable host, is swallowed and treated as not found.

@@ -37,8 +37,8 @@ namespace Torrimex.Obdatra.Applications.Entertainment
             OnDialogViewByChanged(new DialogViewByEventArgs("HDMViewModifyBy", e.EventTemplate.DomainData));
             ((MultiButton)sender).AdditionalButtonText = e.EventTemplate.DomainData;
             // The view must be set before the tree is repopulated, since
-            // ModifyFileDialogPopulateLibrary builds the tree from _DisplayModifyDialogBy.
-            _DisplayModifyDialogBy = newDisplayBy;
+            // ModifyFileDialogPopulateLibrary builds the tree from DisplayModifyDialogBy.
+            DisplayModifyDialogBy = newDisplayBy;
             ModifyFileDialogPopulateLibrary();
             // The old selection is gone after the rebuild, so the art and text boxes are cleared
             // to match.
@@ -58,7 +58,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                 // track box in album view means a branch (an album) is selected. A read-only album
                 // box in artist or genre view means the branch (artist or genre) is selected.
                 // Otherwise a leaf was clicked.
-                switch (_DisplayModifyDialogBy)
+                switch (DisplayModifyDialogBy)
                 {
                     case Displaying.Album:
                         if (_dialogEditMusicLibrary.TrackTextReadOnly == true) RemoveAlbum(_currentModifyDialogID);
@@ -218,7 +218,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
             _dialogEditMusicLibrary.DialogTitle = LT.Get("Modify Music Library Item");
 
             string viewByText = string.Empty;
-            switch (_DisplayModifyDialogBy)
+            switch (DisplayModifyDialogBy)
             {
                 case Displaying.Album:
                     viewByText = LT.Get("Album");
@@ -274,7 +274,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                         // When the album box is read-only in artist view, the selected node is an
                         // artist, so the rename applies to the artist and to every album it is
                         // album artist of. Otherwise the ID is an album ID.
-                        if (_DisplayModifyDialogBy == Displaying.Artist && _dialogEditMusicLibrary.AlbumTextReadOnly == true)
+                        if (DisplayModifyDialogBy == Displaying.Artist && _dialogEditMusicLibrary.AlbumTextReadOnly == true)
                         {
                             UpdateArtist(_currentModifyDialogID, e.NewContent);
                             WriteMusicToXML(true);
@@ -306,7 +306,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                     {
                         // As for artists: a read-only album box in genre view means the ID is a
                         // genre ID rather than an album ID.
-                        if (_DisplayModifyDialogBy == Displaying.Genre && _dialogEditMusicLibrary.AlbumTextReadOnly == true)
+                        if (DisplayModifyDialogBy == Displaying.Genre && _dialogEditMusicLibrary.AlbumTextReadOnly == true)
                         {
                             UpdateGenre(_currentModifyDialogID, e.NewContent);
                             WriteMusicToXML(true);
@@ -399,7 +399,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
             _dialogEditMusicLibrary.TreeClearAll();
             int index = 0;
 
-            switch (_DisplayModifyDialogBy)
+            switch (DisplayModifyDialogBy)
             {
                 case Displaying.Album:
                     {
@@ -494,7 +494,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
             if (branchNodes.Length > 0)
             {
                 rID = branchNodes[0];
-                switch (_DisplayModifyDialogBy)
+                switch (DisplayModifyDialogBy)
                 {
                     case Displaying.Album:
                         albumRow = musicLibrary.Album.FindByAlbumID(Convert.ToInt32(rID));
@@ -558,7 +558,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                 // Unlike branches, leaf rows are not checked for null, so a stale leaf ID would
                 // throw here.
                 rID = leafNodes[0];
-                switch (_DisplayModifyDialogBy)
+                switch (DisplayModifyDialogBy)
                 {
                     case Displaying.Album:
                         trackRow = musicLibrary.Track.FindByTrackID(Convert.ToInt32(rID));

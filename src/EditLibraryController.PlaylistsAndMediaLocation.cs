@@ -309,8 +309,8 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 			// result is Playlist2; with Playlist1 and Playlist2 it is Playlist3. The loop ends
 			// because only a finite set of names can conflict.
 			DataRow[] rows = musicLibrary.PlayList.Select("Name LIKE 'Playlist*'", "Name");
-			bool foundLowestValue = true;
-			while (foundLowestValue)
+			bool searching = true;
+			while (searching)
 			{
 				string playlistName = "Playlist" + playlistNum;
 
@@ -328,7 +328,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 
 				if (!conflict)
 				{
-					foundLowestValue = false;
+					searching = false;
 				}
 				else 
 				{

@@ -49,9 +49,9 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                         _dialogCopyFromPortable.TreeLeftAddBranch(album.Name);
 
                         // track information within album
-                        foreach (DataRow dr2 in _dsPortable.Track.Select("AlbumID=" + album.AlbumID, "Number"))
+                        foreach (DataRow trackDataRow in _dsPortable.Track.Select("AlbumID=" + album.AlbumID, "Number"))
                         {
-                            Torrimex.Obdatra.Data.GlobalData.MusicLibrary.TrackRow track = (Torrimex.Obdatra.Data.GlobalData.MusicLibrary.TrackRow)dr2;
+                            Torrimex.Obdatra.Data.GlobalData.MusicLibrary.TrackRow track = (Torrimex.Obdatra.Data.GlobalData.MusicLibrary.TrackRow)trackDataRow;
                             _dialogCopyFromPortable.TreeLeftAddLeafToBranch(index, track.TrackID.ToString(), track.Name);
                         }
                         // Goes up even when an album has no tracks, because a branch was still
@@ -202,11 +202,11 @@ namespace Torrimex.Obdatra.Applications.Entertainment
             {
                 Torrimex.Obdatra.Data.GlobalData.MusicLibrary.TrackAlbumArtistRow artistAlbum = (Torrimex.Obdatra.Data.GlobalData.MusicLibrary.TrackAlbumArtistRow)filteredArtistAlbums[0];
 
-                foreach (Torrimex.Obdatra.Data.GlobalData.MusicLibrary.AlbumRow art in artistAlbum.GetAlbumRows())
+                foreach (Torrimex.Obdatra.Data.GlobalData.MusicLibrary.AlbumRow existingAlbum in artistAlbum.GetAlbumRows())
                 {
-                    if (art.Name.ToLower() == album.ToLower())
+                    if (existingAlbum.Name.ToLower() == album.ToLower())
                     {
-                        albumID = art.AlbumID;
+                        albumID = existingAlbum.AlbumID;
                         found = true;
                         break;
                     }
@@ -540,11 +540,11 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                 {
                     tempGenreID = row.GenreID;
                     albumGenreFound = true;
-                    foreach (MusicLibrary.TrackAlbumGenreRow row2 in row.GetTrackAlbumGenreRows())
+                    foreach (MusicLibrary.TrackAlbumGenreRow albumGenreLink in row.GetTrackAlbumGenreRows())
                     {
-                        if (row2.AlbumGenre == 1)
+                        if (albumGenreLink.AlbumGenre == 1)
                         {
-                            albumGenreID = row2.TrackAlbumGenreID;
+                            albumGenreID = albumGenreLink.TrackAlbumGenreID;
                             albumGenreTypeFound = true;
                             break;
                         }
@@ -556,11 +556,11 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                 {
                     tempTrackGenreID = row.GenreID;
                     trackGenreFound = true;
-                    foreach (MusicLibrary.TrackAlbumGenreRow row3 in row.GetTrackAlbumGenreRows())
+                    foreach (MusicLibrary.TrackAlbumGenreRow trackGenreLink in row.GetTrackAlbumGenreRows())
                     {
-                        if (row3.AlbumGenre == 0)
+                        if (trackGenreLink.AlbumGenre == 0)
                         {
-                            trackGenreID = row3.TrackAlbumGenreID;
+                            trackGenreID = trackGenreLink.TrackAlbumGenreID;
                             trackGenreTypeFound = true;
                             break;
                         }
@@ -629,11 +629,11 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                 {
                     tempArtistID = row.ArtistID;
                     albumArtistFound = true;
-                    foreach (MusicLibrary.TrackAlbumArtistRow row2 in row.GetTrackAlbumArtistRows())
+                    foreach (MusicLibrary.TrackAlbumArtistRow albumArtistLink in row.GetTrackAlbumArtistRows())
                     {
-                        if (row2.AlbumArtist == 1)
+                        if (albumArtistLink.AlbumArtist == 1)
                         {
-                            albumArtistID = row2.TrackAlbumArtistID;
+                            albumArtistID = albumArtistLink.TrackAlbumArtistID;
                             albumArtistTypeFound = true;
                             break;
                         }
@@ -644,11 +644,11 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                 {
                     tempTrackArtistID = row.ArtistID;
                     trackArtistFound = true;
-                    foreach (MusicLibrary.TrackAlbumArtistRow row3 in row.GetTrackAlbumArtistRows())
+                    foreach (MusicLibrary.TrackAlbumArtistRow trackArtistLink in row.GetTrackAlbumArtistRows())
                     {
-                        if (row3.AlbumArtist == 0)
+                        if (trackArtistLink.AlbumArtist == 0)
                         {
-                            trackArtistID = row3.TrackAlbumArtistID;
+                            trackArtistID = trackArtistLink.TrackAlbumArtistID;
                             trackArtistTypeFound = true;
                             break;
                         }

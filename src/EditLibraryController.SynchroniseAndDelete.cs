@@ -425,14 +425,12 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                         if (!musicVideo.PortableDrive)
                         {
                             FileInfo videoFile = new FileInfo(_VideoLibraryLocation + musicVideo.Path);
-                            // This reuses the music drive variable, but it reads the portable
-                            // video folder's drive.
-                            portableDriveMusic = DriveInfoHelper.GetInfo(_PortableDriveVideo);
-                            if (videoFile.Exists && videoFile.Length < portableDriveMusic.Available)
+                            DriveInfoSystem portableDriveVideo = DriveInfoHelper.GetInfo(_PortableDriveVideo);
+                            if (videoFile.Exists && videoFile.Length < portableDriveVideo.Available)
                             {
                                 CopyVideoToPortable(musicVideo.VideoID);
                             }
-                            if (portableDriveMusic.Available == 0)
+                            if (portableDriveVideo.Available == 0)
                             {
                                 isFreeSpaceZero = true;
                                 break;

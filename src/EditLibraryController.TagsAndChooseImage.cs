@@ -186,11 +186,11 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 
             // The old link, artist and genre rows are captured before the album is repointed. This
             // lets the cleanup at the end check whether they became orphaned.
-            MusicLibrary.TrackAlbumArtistRow TrackAlbumArtistRow = albumRow.TrackAlbumArtistRow;
-            MusicLibrary.TrackAlbumGenreRow TrackAlbumGenreRow = albumRow.TrackAlbumGenreRow;
+            MusicLibrary.TrackAlbumArtistRow oldTrackAlbumArtistRow = albumRow.TrackAlbumArtistRow;
+            MusicLibrary.TrackAlbumGenreRow oldTrackAlbumGenreRow = albumRow.TrackAlbumGenreRow;
 
-            MusicLibrary.ArtistRow ArtistRow = TrackAlbumArtistRow.ArtistRow;
-            MusicLibrary.GenreRow GenreRow = TrackAlbumGenreRow.GenreRow;
+            MusicLibrary.ArtistRow oldArtistRow = oldTrackAlbumArtistRow.ArtistRow;
+            MusicLibrary.GenreRow oldGenreRow = oldTrackAlbumGenreRow.GenreRow;
 
             Boolean artistExists = false;
             Boolean trackAlbumArtistExists = false;
@@ -322,14 +322,14 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                 // This runs after the album is repointed, so an empty old link means no album uses
                 // it any more. Its artist row is deleted only when no link of any kind still
                 // refers to it.
-                if (TrackAlbumArtistRow.GetAlbumRows().Length == 0)
+                if (oldTrackAlbumArtistRow.GetAlbumRows().Length == 0)
                 {
-                    TrackAlbumArtistRow.Delete();
+                    oldTrackAlbumArtistRow.Delete();
                     musicLibrary.TrackAlbumArtist.AcceptChanges();
 
-                    if (ArtistRow.GetTrackAlbumArtistRows().Length == 0)
+                    if (oldArtistRow.GetTrackAlbumArtistRows().Length == 0)
                     {
-                        ArtistRow.Delete();
+                        oldArtistRow.Delete();
                         musicLibrary.Artist.AcceptChanges();
                     }
                 }
@@ -342,14 +342,14 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 
                 // The old genre link, and then the genre itself, are removed only once nothing
                 // references them.
-                if (TrackAlbumGenreRow.GetAlbumRows().Length == 0)
+                if (oldTrackAlbumGenreRow.GetAlbumRows().Length == 0)
                 {
-                    TrackAlbumGenreRow.Delete();
+                    oldTrackAlbumGenreRow.Delete();
                     musicLibrary.TrackAlbumGenre.AcceptChanges();
 
-                    if (GenreRow.GetTrackAlbumGenreRows().Length == 0)
+                    if (oldGenreRow.GetTrackAlbumGenreRows().Length == 0)
                     {
-                        GenreRow.Delete();
+                        oldGenreRow.Delete();
                         musicLibrary.Genre.AcceptChanges();
                     }
                 }

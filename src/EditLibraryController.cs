@@ -351,7 +351,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
         /// <summary>
         /// Undefined makes the view mode load from the saved state setting on first read.
         /// </summary>
-        private Displaying displayModifyDialogBy = Displaying.Undefined;
+        private Displaying _DisplayModifyDialogBy = Displaying.Undefined;
         private Displaying _DisplayPlaylistDialogBy = Displaying.Undefined;
 
 		private long _requiredSpace = 0;
@@ -360,36 +360,36 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 		private bool _ShowingMessage = false;
 		#endregion
 
-		private Displaying _DisplayModifyDialogBy
+		private Displaying DisplayModifyDialogBy
 		{
 			get
 			{
 				int indexToSelect = 0;
 
-				if (displayModifyDialogBy == Displaying.Undefined)
+				if (_DisplayModifyDialogBy == Displaying.Undefined)
 				{
 					switch (GetStateSetting("HDMViewModifyBy"))
 					{
 						case "Album":
-							displayModifyDialogBy = Displaying.Album;
+							_DisplayModifyDialogBy = Displaying.Album;
 							indexToSelect = 0;
 							break;
 						case "Artist":
-							displayModifyDialogBy = Displaying.Artist;
+							_DisplayModifyDialogBy = Displaying.Artist;
 							indexToSelect = 1;
 							break;
 						case "Genre":
-							displayModifyDialogBy = Displaying.Genre;
+							_DisplayModifyDialogBy = Displaying.Genre;
 							indexToSelect = 2;
 							break;
 						case "Playlist":
-							displayModifyDialogBy = Displaying.Playlist;
+							_DisplayModifyDialogBy = Displaying.Playlist;
 							indexToSelect = 3;
 							break;
 						// For an unknown or missing setting, indexToSelect keeps its starting
 						// value of 0, which matches the Album button.
 						default:
-							displayModifyDialogBy = Displaying.Album;
+							_DisplayModifyDialogBy = Displaying.Album;
 							break;
 					}
 
@@ -399,9 +399,9 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 					_dialogEditMusicLibrary.DialogMenu.GetButton("MainPanel", "btnViewBy").CurrentSelectedChildIndex = indexToSelect;
 				}
 
-				return displayModifyDialogBy;
+				return _DisplayModifyDialogBy;
 			}
-			set { displayModifyDialogBy = value; }
+			set { _DisplayModifyDialogBy = value; }
 		}
 
 		private Displaying DisplayPlaylistDialogBy
@@ -717,16 +717,16 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 				MusicLibrary.VideoRow row = this.videoLibrary.Video.FindByVideoID(this._currentID);
 				// Library rows store a path relative to the library location, which is prefixed
 				// here.
-				FileInfo filen = new FileInfo(_VideoLibraryLocation + row.Path);
+				FileInfo videoFile = new FileInfo(_VideoLibraryLocation + row.Path);
 
-                if (filen.Exists)
+                if (videoFile.Exists)
 				{
 					// FileInfo.Delete fails on a read-only file, so the attribute is cleared
 					// first.
-					if ((File.GetAttributes(filen.FullName) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
-						File.SetAttributes(filen.FullName, FileAttributes.Normal);
+					if ((File.GetAttributes(videoFile.FullName) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
+						File.SetAttributes(videoFile.FullName, FileAttributes.Normal);
 					
-                    filen.Delete();
+                    videoFile.Delete();
 				}
 
                 // The file is removed before the row. The row is still needed above for its path,
