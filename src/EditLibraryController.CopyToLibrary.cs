@@ -145,8 +145,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                         try
                         {
                             track = _dsPortable.Track.FindByTrackID(Convert.ToInt32(trackid));
-                            string URL = track.URL;
-                            FileInfo fileURL = new FileInfo(URL);
+                            FileInfo fileURL = new FileInfo(track.URL);
                             this.CopyFileToLibrary(Convert.ToInt32(trackid));
                         }
                         catch
@@ -244,14 +243,13 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                     {
                         track = _dsPortable.Track.FindByTrackID(Convert.ToInt32(trackid));
                         album = track.AlbumRow;
-                        int albumId = AlbumExistsOnLibrary(((MusicLibrary.ArtistRow)album.TrackAlbumArtistRow.ArtistRow).ArtistName, album.Name);
+                        int albumId = AlbumExistsOnLibrary(album.TrackAlbumArtistRow.ArtistRow.ArtistName, album.Name);
                         // A track adds to the required space only if its album or the track itself
                         // is missing from the library. For example, with three 4 MB tracks of
                         // which one is already present, 8 MB is required.
                         if (albumId == -1 || TrackExistsOnLibrary(albumId, track.Name) == -1)
                         {
-                            string URL = track.URL;
-                            fileURL = new FileInfo(URL);
+                            fileURL = new FileInfo(track.URL);
                             _requiredSpace += fileURL.Length;
                         }
                     }
@@ -283,8 +281,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                             try
                             {
                                 track = _dsPortable.Track.FindByTrackID(Convert.ToInt32(trackid));
-                                string URL = track.URL;
-                                fileURL = new FileInfo(URL);
+                                fileURL = new FileInfo(track.URL);
                                 this.CopyFileToLibrary(Convert.ToInt32(trackid));
                             }
                             catch
@@ -302,7 +299,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                         album = _dsPortable.Album.FindByAlbumID(Convert.ToInt32(albumid));
                         // The album lookup is done once per album, and each of its tracks is then
                         // checked against it.
-                        int albumId = AlbumExistsOnLibrary(((MusicLibrary.ArtistRow)album.TrackAlbumArtistRow.ArtistRow).ArtistName, album.Name);
+                        int albumId = AlbumExistsOnLibrary(album.TrackAlbumArtistRow.ArtistRow.ArtistName, album.Name);
                         foreach (MusicLibrary.TrackRow albumTrack in album.GetTrackRows())
                         {
                             if (albumId == -1 || TrackExistsOnLibrary(albumId, albumTrack.Name) == -1)

@@ -63,8 +63,8 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 			if (_dialogMaintainPlaylist == null) return;
 
 			// Enable/Disable buttons based on whether there is selection.
-			MultiButton btnRemove = (MultiButton) _dialogMaintainPlaylist.DialogMenu.GetButton("MainPanel", "btnRemove");
-			MultiButton btnMove = (MultiButton) _dialogMaintainPlaylist.DialogMenu.GetButton("MainPanel", "btnMove");
+			MultiButton btnRemove = _dialogMaintainPlaylist.DialogMenu.GetButton("MainPanel", "btnRemove");
+			MultiButton btnMove = _dialogMaintainPlaylist.DialogMenu.GetButton("MainPanel", "btnMove");
 			// Remove and Move act on grid rows, so they are only enabled while at least one row is
 			// selected.
 			if (e.NumRowsSelected == 0)
@@ -405,7 +405,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 			// Check whether the dialog exist.
 			if (_dialogMaintainPlaylist == null) return;
 
-			MultiButton btnAdd = (MultiButton) _dialogMaintainPlaylist.DialogMenu.GetButton("MainPanel", "btnAdd");
+			MultiButton btnAdd = _dialogMaintainPlaylist.DialogMenu.GetButton("MainPanel", "btnAdd");
 			// Disable 'Add' button if no leaf is selected.
 			if (_dialogMaintainPlaylist.TreeGetSelectedLeafCodes().Length == 0)
 			{

@@ -463,7 +463,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
         /// </summary>
         private void AddVideoToPortableList(FileInfo file)
         {
-            Torrimex.Obdatra.Data.GlobalData.MusicLibrary.VideoRow rowVideo = ((Torrimex.Obdatra.Data.GlobalData.MusicLibrary.VideoRow)this._dsPortable.Video.NewVideoRow());
+            Torrimex.Obdatra.Data.GlobalData.MusicLibrary.VideoRow rowVideo = this._dsPortable.Video.NewVideoRow();
             rowVideo.Title = Path.GetFileNameWithoutExtension(file.Name);
             rowVideo.Path = file.FullName;
             rowVideo.Date = Torrimex.Obdatra.Common.DateTimeProvider.NSDateTime.Instance.Now.ToShortDateString();
@@ -478,7 +478,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
         /// </summary>
         private void AddVideoToPortableList(string author, string title, string date, string path)
         {
-            Torrimex.Obdatra.Data.GlobalData.MusicLibrary.VideoRow row = ((Torrimex.Obdatra.Data.GlobalData.MusicLibrary.VideoRow)this._dsPortable.Video.NewVideoRow());
+            Torrimex.Obdatra.Data.GlobalData.MusicLibrary.VideoRow row = this._dsPortable.Video.NewVideoRow();
             row.Author = author;
             row.Title = title;
             row.Date = date;

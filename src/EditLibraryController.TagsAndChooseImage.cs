@@ -38,13 +38,9 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 
         public Boolean WriteHeaderInfo(string filePath, string attributeName, string attributeValue)
         {
-            Boolean bResult = false;
-
             // Stream number 0 addresses file-level attributes. Type 1 is cast straight to
             // WMT_ATTR_DATATYPE, and TranslateAttrib must support that type or nothing is written.
-            bResult = SetAttrib(filePath, 0, attributeName, 1, attributeValue);
-
-            return bResult;
+            return SetAttrib(filePath, 0, attributeName, 1, attributeValue);
         }
 
         public Boolean CDInLibrary(string artist, string album)
@@ -567,7 +563,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
             foreach (string drive in RemovableDriveHelper.Instance.RemovableDrivesAsArray)
             {
                 rowData[0] = ""; rowData[1] = drive;
-                _dialogChooseImage.GridAddRow((string)drive, rowData, true);
+                _dialogChooseImage.GridAddRow(drive, rowData, true);
             }
             _dialogChooseImage.GridScrollToTop();
             _dialogChooseImage.DialogMenu.GetButton("MainPanel", "btnGetParent").State = ButtonState.Disabled;
