@@ -264,7 +264,7 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                         MusicLibrary.AlbumRow albumRow = trackRow.AlbumRow;
                         if (albumRow.PortableDrive == true) url = trackRow.URL;
                         else url = _MusicLibraryLocation + trackRow.URL;
-                        SetAttrib(url, 0, "Title", 1, e.NewContent);
+                        SetAttrib(url, 0, "Title", (UInt16)WMT_ATTR_DATATYPE.UNICODE, e.NewContent);
                     }
                     break;
 
@@ -778,8 +778,8 @@ namespace Torrimex.Obdatra.Applications.Entertainment
             MusicLibrary.AlbumRow albumRow = musicLibrary.Album.FindByAlbumID(albumID);
             foreach (MusicLibrary.TrackRow trackRow in albumRow.GetTrackRows())
             {
-                if (albumRow.PortableDrive == true) SetAttrib(trackRow.URL, 0, attributeName, 1, attributeValue);
-                else SetAttrib(_MusicLibraryLocation + trackRow.URL, 0, attributeName, 1, attributeValue);
+                if (albumRow.PortableDrive == true) SetAttrib(trackRow.URL, 0, attributeName, (UInt16)WMT_ATTR_DATATYPE.UNICODE, attributeValue);
+                else SetAttrib(_MusicLibraryLocation + trackRow.URL, 0, attributeName, (UInt16)WMT_ATTR_DATATYPE.UNICODE, attributeValue);
             }
         }
 

@@ -38,9 +38,9 @@ namespace Torrimex.Obdatra.Applications.Entertainment
 
         public Boolean WriteHeaderInfo(string filePath, string attributeName, string attributeValue)
         {
-            // Stream number 0 addresses file-level attributes. Type 1 is cast straight to
+            // Stream number 0 addresses file-level attributes. The type is cast straight back to
             // WMT_ATTR_DATATYPE, and TranslateAttrib must support that type or nothing is written.
-            return SetAttrib(filePath, 0, attributeName, 1, attributeValue);
+            return SetAttrib(filePath, 0, attributeName, (UInt16)WMT_ATTR_DATATYPE.UNICODE, attributeValue);
         }
 
         public Boolean CDInLibrary(string artist, string album)

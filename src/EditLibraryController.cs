@@ -829,14 +829,14 @@ namespace Torrimex.Obdatra.Applications.Entertainment
                 // Title and author are written back into the media file only for .wmv files. For
                 // other types only the library row changes.
                 if (row.Path.EndsWith(".wmv"))
-                    SetAttrib(path, 0, "Title", 1, videoTitle);
+                    SetAttrib(path, 0, "Title", (UInt16)WMT_ATTR_DATATYPE.UNICODE, videoTitle);
             }
 
             if ((videoAuthor != null) && (videoAuthor != string.Empty))
             {
                 row.Author = videoAuthor;
                 if (row.Path.EndsWith(".wmv"))
-                    SetAttrib(path, 0, "Author", 1, videoAuthor);
+                    SetAttrib(path, 0, "Author", (UInt16)WMT_ATTR_DATATYPE.UNICODE, videoAuthor);
             }
 
             // The date is stored only in the library, never in the file.
